@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.IO;
-using Android.Content.PM;
 using GARRITIX.Core.Models;
 
 namespace GARRITIX.Core.Data
