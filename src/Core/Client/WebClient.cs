@@ -12,8 +12,8 @@ namespace GARRITIX.Core.Client
 {
     public class WebClient
     {
-        private static readonly string SERVER_URL = @"https://api.vk.com/method/";
-        private static readonly string LASTFM_SERVER_URL = @"http://ws.audioscrobbler.com/2.0/";
+        private static readonly string SERVER_URL = Environment.GetEnvironmentVariable("VK_API_URL") ?? @"https://api.vk.com/method/";
+        private static readonly string LASTFM_SERVER_URL = Environment.GetEnvironmentVariable("LASTFM_API_URL") ?? @"http://ws.audioscrobbler.com/2.0/";
         private static readonly string ERROR = "error_code";
         /// <summary>
         /// Upper bound on the number of tracks requested from a user's library.
@@ -492,12 +492,13 @@ namespace GARRITIX.Core.Client
             string cutResponse;
             // Older API versions return the audio array with a leading total count, e.g.
             // [3,{...},{...}]. IndexOf("{") is then not 1, so everything up to the first comma is
-            // cut and "[" is put back, leaving only the objects. When the array already starts
-            // with an object, "{" sits at index 1 and the string is used unchanged.
+            // cut and "[" is put back, leaving only the objects; an array without objects, such
+            // as [0] or [], gives an empty list. When the array already starts with an object,
+            // "{" sits at index 1 and the string is used unchanged.
             if (response.IndexOf("{") != 1)
             {
                 int indexOfDotComma = response.IndexOf(",");
-                cutResponse = "[" + response.Substring(indexOfDotComma + 1);
+                cutResponse = indexOfDotComma < 0 ? "[]" : "[" + response.Substring(indexOfDotComma + 1);
             }
             else
             {

@@ -22,7 +22,7 @@ namespace GARRITIX.Core.Data
 		/// matter.
 		/// </summary>
 		public static readonly string ADDRESS_FOR_AUTHORIZE =
-			"https://oauth.vk.com/authorize?client_id="
+			(Environment.GetEnvironmentVariable("VK_OAUTH_URL") ?? "https://oauth.vk.com/") + "authorize?client_id="
 			+ APP_ID + "&"
 			+ "scope=" + PERMISSIONS + "&"
 			+ "redirect_uri=" + REDIRECT_URI + "&"
