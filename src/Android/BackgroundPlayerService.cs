@@ -10,8 +10,6 @@ using Android.Content;
 using GARRITIX.Core;
 using GARRITIX.Core.Models;
 using GARRITIX.Android.Activities;
-using GARRITIX.Core.Instagram;
-using GARRITIX.Core.YoutubeAPI;
 using System.Collections.Generic;
 using GARRITIX.Core.Data;
 using GARRITIX.Core.Client;

@@ -11,9 +11,6 @@ using GARRITIX.Core;
 using Android.Preferences;
 using Android.Support.V4.Widget;
 using GARRITIX.Core.Data;
-using GARRITIX.Core.Storage.Rows;
-using GARRITIX.Core.Managers;
-using TinyMessenger;
 using GARRITIX.Android.Activities.Base;
 using Android.Graphics;
 

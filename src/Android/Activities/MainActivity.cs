@@ -17,7 +17,6 @@ using GARRITIX.Android.Views;
 using GARRITIX.Core.Client;
 using GARRITIX.Core.Data;
 using GARRITIX.Core.Models;
-using GARRITIX.Core.PublicItems;
 
 namespace GARRITIX.Android.Activities
 {

@@ -12,7 +12,6 @@ using Android.Views.InputMethods;
 using Android.Content.PM;
 
 using GARRITIX.Android.Adapters;
-using GARRITIX.Android.Services;
 using GARRITIX.Android.Activities.Base;
 
 using GARRITIX.Core.Client;
@@ -208,7 +207,7 @@ namespace GARRITIX.Android.Activities
 			ShowProgressBar (true);
 			// The third argument is passed to the client unchanged.
 			Answer<List<Audio>> answer = await webclient.SearchAudio (searchParam, performerOnly, 2);
-			if (answer.HaveError () || answer.Content.Count == 0) {
+			if (answer == null || answer.HaveError () || answer.Content.Count == 0) {
 				ShowProgressBar (false);
 				var adapter = new SongsAdapter(this, null);
 				tvCount.Text = GetCount (0);

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using GARRITIX.Core.Services;
 using Android.Widget;
 using Android.Views;
 using Android.App;

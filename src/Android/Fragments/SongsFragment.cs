@@ -93,7 +93,7 @@ namespace GARRITIX.Android.Fragments
 			// thread.
 			var task = new WebClient ().SearchAudio (searchParam, true, 2, 11);
 			Answer<List<Audio>> answer = await task;
-			if (answer.HaveError ()) {
+			if (answer == null || answer.HaveError ()) {
 				ShowProgressBar (false);
 				tvNoAudio.Visibility = ViewStates.Visible;
 				lvSongs.Visibility = ViewStates.Gone;

@@ -3,7 +3,6 @@ using Android.Content;
 using Android.OS;
 using Android.Util;
 using Android.Graphics;
-using Android.Media;
 using Android.Views;
 using System.IO;
 using System.Threading.Tasks;
