@@ -55,10 +55,12 @@ namespace GARRITIX.Core
 			while (true)
 			{
 				var history = DatabaseRepository.GetPlayedAudios() ?? new List<string>();
+				// Load may throw (the token is renewed and Next called again), so the place moves
+				// only after it returns.
 				if (position < history.Count - 1)
 				{
+					var answer = await Load(history[position + 1]);
 					position++;
-					var answer = await Load(history[position]);
 					if (answer != null)
 						return answer;
 					continue;
@@ -73,11 +75,9 @@ namespace GARRITIX.Core
 						return new Answer<Audio>(new CoreException("Плейлист закончился"));
 				}
 
-				var identifier = candidates.Dequeue();
-				if (DatabaseRepository.WasPlayThisTime(identifier))
-					continue;
-
-				var loaded = await Load(identifier);
+				var identifier = candidates.Peek();
+				var loaded = DatabaseRepository.WasPlayThisTime(identifier) ? null : await Load(identifier);
+				candidates.Dequeue();
 				if (loaded == null)
 					continue;
 				if (!loaded.HaveError())
@@ -94,8 +94,8 @@ namespace GARRITIX.Core
 			var history = DatabaseRepository.GetPlayedAudios();
 			while (HavePrevious())
 			{
+				var answer = await Load(history[position - 1]);
 				position--;
-				var answer = await Load(history[position]);
 				if (answer != null)
 					return answer;
 			}

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using GARRITIX.Core;
@@ -90,6 +91,23 @@ namespace GARRITIX.Tests
             var third = await Next(playlist);
             Assert.DoesNotContain(third, new[] { first, second, "-2001_361" });
             Assert.Equal("-2001_361", Id((await playlist.PreviousAudio()).Content));
+        }
+
+        [Fact]
+        public async Task NoTrackIsLostWhileTheTokenIsRenewed()
+        {
+            SignIn(1006, 7);
+            var playlist = await NewPlaylist();
+            Assert.Equal("-2001_331", await Next(playlist));
+            TestEnvironment.Server.ClientAddressChanged();
+            await Assert.ThrowsAsync<AccessViolationException>(() => playlist.NextAudio());
+            WebClientTests.SignIn(1006);
+            Assert.Equal("-2001_332", await Next(playlist));
+
+            TestEnvironment.Server.ClientAddressChanged();
+            await Assert.ThrowsAsync<AccessViolationException>(() => playlist.PreviousAudio());
+            WebClientTests.SignIn(1006);
+            Assert.Equal("-2001_331", Id((await playlist.PreviousAudio()).Content));
         }
 
         [Fact]
