@@ -114,18 +114,26 @@ namespace Android.Media
 			Alive();
 			if (s != S.Idle) throw new Java.Lang.IllegalStateException("setDataSource called in state " + s);
 			byte[] bytes;
-			Web.Begin();
 			try {
-				using (var r = await Web.Get(uri.ToString(), null, true)) {
-					if (!r.IsSuccessStatusCode) throw new Java.IO.IOException("setDataSource failed: HTTP " + (int)r.StatusCode);
-					bytes = await r.Content.ReadAsByteArrayAsync();
-				}
+				bytes = await Fetch(uri.ToString());
 			} catch (HttpRequestException e) {
 				throw new Java.IO.IOException("setDataSource failed: " + e.Message);
-			} finally { Web.End(); }
+			}
 			if (s != S.Idle) throw new Java.Lang.IllegalStateException("setDataSource called in state " + s);
 			data = bytes;
 			s = S.Initialized;
+		}
+
+		/// <summary>Off the main thread to its end, so the load is counted done even if the app is killed meanwhile.</summary>
+		static async Task<byte[]> Fetch(string url)
+		{
+			Web.Begin();
+			try {
+				using (var r = await Web.Get(url, null, true).ConfigureAwait(false)) {
+					if (!r.IsSuccessStatusCode) throw new Java.IO.IOException("setDataSource failed: HTTP " + (int)r.StatusCode);
+					return await r.Content.ReadAsByteArrayAsync().ConfigureAwait(false);
+				}
+			} finally { Web.End(); }
 		}
 
 		public void PrepareAsync()

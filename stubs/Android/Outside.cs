@@ -1,6 +1,6 @@
 // Plain stand-in for Google Analytics (Android.Gms.Analytics), AppsFlyer (Com.Appsflyer) and for
 // Android.Accounts and Android.Provider: hits and tracking calls are recorded by the device, nothing
-// is sent anywhere; the device has no accounts.
+// is sent anywhere; the device has at most one account, a Google one set through the phone.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -94,13 +94,17 @@ namespace Android.Accounts
 	{
 		public string Name { get; private set; }
 		public string Type { get; private set; }
+		internal Account(string name, string type) { Name = name; Type = type; }
 	}
 
 	public class AccountManager : Java.Lang.Object
 	{
 		static readonly AccountManager instance = new AccountManager();
 		public static AccountManager Get(Context context) { return instance; }
-		public Account[] GetAccountsByType(string type) { return new Account[0]; }
+		public Account[] GetAccountsByType(string type)
+		{
+			return type == "com.google" && Sys.GoogleAccount != null ? new[] { new Account(Sys.GoogleAccount, type) } : new Account[0];
+		}
 	}
 }
 

@@ -26,6 +26,7 @@ namespace VkServer
         readonly object gate = new object();
         Data data;
         readonly Dictionary<string, (long User, int Epoch)> tokens = new Dictionary<string, (long, int)>();
+        readonly Dictionary<string, long> sessions = new Dictionary<string, long>();
         readonly Dictionary<string, Queue<DateTime>> calls = new Dictionary<string, Queue<DateTime>>();
         readonly List<string> messages = new List<string>(), posts = new List<string>();
         int epoch;
@@ -88,7 +89,7 @@ namespace VkServer
             lock (gate)
             {
                 data = Load();
-                tokens.Clear(); calls.Clear(); messages.Clear(); posts.Clear();
+                tokens.Clear(); sessions.Clear(); calls.Clear(); messages.Clear(); posts.Clear();
                 epoch = 0; nextAudioId = 500000; nextMessageId = 0; nextPostId = 0;
                 SignedInUserId = startUser; RefuseSignIn = false; RequestsPerSecondLimit = 0;
             }
@@ -134,7 +135,7 @@ namespace VkServer
                         body = Utf8(LastFm(p));
                 else if (path == "/oauth.vk.com/authorize")
                 {
-                    response.Redirect(Authorize());
+                    response.Redirect(Authorize(context.Request.Cookies["remixsid"]?.Value, response));
                     body = new byte[0];
                 }
                 else if (path == "/oauth.vk.com/blank.html" || path == "/vk.com/video_ext.php")
@@ -187,11 +188,18 @@ namespace VkServer
             return result;
         }
 
-        string Authorize()
+        // The sign-in remembers the browser by a session cookie, as VK does: a browser that signed in
+        // before is signed straight back in as that user; any other signs in as SignedInUserId.
+        string Authorize(string session, HttpListenerResponse response)
         {
             if (RefuseSignIn)
                 return OAuthUrl + "blank.html#error=access_denied&error_reason=user_denied&error_description=User%20denied%20your%20request";
-            return OAuthUrl + "blank.html#access_token=" + IssueToken(SignedInUserId) + "&expires_in=86400&user_id=" + SignedInUserId;
+            long user;
+            lock (gate)
+                if (session == null || !sessions.TryGetValue(session, out user))
+                    sessions[session = Guid.NewGuid().ToString("N")] = user = SignedInUserId;
+            response.AppendCookie(new Cookie("remixsid", session, "/"));
+            return OAuthUrl + "blank.html#access_token=" + IssueToken(user) + "&expires_in=86400&user_id=" + user;
         }
 
         // ---- VK ----

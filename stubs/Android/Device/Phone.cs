@@ -138,6 +138,9 @@ namespace Android.Device
 		/// <summary>Whether an e-mail app is installed (ActionSend otherwise finds no activity).</summary>
 		public static bool MailApp { get { return Sys.MailApp; } set { Sys.MailApp = value; } }
 
+		/// <summary>The name of the device's Google account; null when it has none.</summary>
+		public static string GoogleAccount { get { return Sys.GoogleAccount; } set { Sys.GoogleAccount = value; } }
+
 		public static IReadOnlyList<IDictionary<string, string>> AnalyticsHits { get { lock (Sys.Hits) return Sys.Hits.ToList(); } }
 		public static IReadOnlyList<string> AppsFlyerCalls { get { lock (Sys.AppsFlyer) return Sys.AppsFlyer.ToList(); } }
 
@@ -255,6 +258,14 @@ namespace Android.Device
 				return 0;
 			});
 			Looper.Settle();
+		}
+
+		/// <summary>Calls app code on the main thread with the shown activity, as an instrumentation does (for calls no screen makes).</summary>
+		public static T Call<T>(Func<Activity, T> call)
+		{
+			var r = Looper.Invoke(() => call(Shown ?? throw new DeviceException("no activity is shown")));
+			Looper.Settle();
+			return r;
 		}
 
 		/// <summary>Taps the notification: starts the activity of its content intent.</summary>

@@ -66,6 +66,7 @@ namespace Android.Device
 		internal static Application AppContext;
 		internal static int Work;
 		internal static bool Online = true, MailApp = true, Keyboard;
+		internal static string GoogleAccount;
 		internal static readonly List<Activity> Stack = new List<Activity>();
 		internal static bool TaskFront;
 		internal static readonly Dictionary<Type, ServiceRecord> Services = new Dictionary<Type, ServiceRecord>();
@@ -184,7 +185,7 @@ namespace Android.Device
 		internal static void Records()
 		{
 			Toasts.Clear(); Outside.Clear(); Hits.Clear(); AppsFlyer.Clear(); CrashText = null;
-			Online = true; MailApp = true;
+			Online = true; MailApp = true; GoogleAccount = null;
 			Android.Webkit.CookieManager.Instance.RemoveAllCookie();
 		}
 
