@@ -131,9 +131,6 @@ namespace Android.Content
 	{
 		bool GetBoolean(string key, bool defValue);
 		string GetString(string key, string defValue);
-		int GetInt(string key, int defValue);
-		long GetLong(string key, long defValue);
-		bool Contains(string key);
 		ISharedPreferencesEditor Edit();
 	}
 
@@ -141,10 +138,7 @@ namespace Android.Content
 	{
 		ISharedPreferencesEditor PutBoolean(string key, bool value);
 		ISharedPreferencesEditor PutString(string key, string value);
-		ISharedPreferencesEditor PutInt(string key, int value);
-		ISharedPreferencesEditor PutLong(string key, long value);
 		ISharedPreferencesEditor Remove(string key);
-		ISharedPreferencesEditor Clear();
 		bool Commit();
 		void Apply();
 	}
@@ -165,8 +159,6 @@ namespace Android.Content
 				string k = (string)e.Attribute("name"), v = (string)e.Attribute("value");
 				switch (e.Name.LocalName) {
 				case "boolean": map[k] = v == "true"; break;
-				case "int": map[k] = int.Parse(v); break;
-				case "long": map[k] = long.Parse(v); break;
 				case "string": map[k] = e.Value; break;
 				}
 			}
@@ -182,20 +174,15 @@ namespace Android.Content
 		}
 		public bool GetBoolean(string key, bool defValue) { return Get(key, defValue); }
 		public string GetString(string key, string defValue) { return Get(key, defValue); }
-		public int GetInt(string key, int defValue) { return Get(key, defValue); }
-		public long GetLong(string key, long defValue) { return Get(key, defValue); }
-		public bool Contains(string key) { lock (map) return map.ContainsKey(key); }
 		public ISharedPreferencesEditor Edit() { return new Editor(this); }
 
-		void Write(Dictionary<string, object> changes, bool clear)
+		void Write(Dictionary<string, object> changes)
 		{
 			lock (map) {
-				if (clear) map.Clear();
 				foreach (var c in changes) if (c.Value == null) map.Remove(c.Key); else map[c.Key] = c.Value;
 				var root = new XElement("map", map.Select(p =>
 					p.Value is string s ? new XElement("string", new XAttribute("name", p.Key), s)
-					: new XElement(p.Value is bool ? "boolean" : p.Value is int ? "int" : "long", new XAttribute("name", p.Key),
-						new XAttribute("value", p.Value is bool b ? (b ? "true" : "false") : p.Value.ToString()))));
+					: new XElement("boolean", new XAttribute("name", p.Key), new XAttribute("value", (bool)p.Value ? "true" : "false"))));
 				Directory.CreateDirectory(Dir);
 				new XDocument(root).Save(path);
 			}
@@ -205,17 +192,13 @@ namespace Android.Content
 		{
 			readonly Prefs p;
 			readonly Dictionary<string, object> changes = new Dictionary<string, object>();
-			bool clear;
 			public Editor(Prefs p) { this.p = p; }
 			ISharedPreferencesEditor Put(string k, object v) { changes[k] = v; return this; }
 			public ISharedPreferencesEditor PutBoolean(string key, bool value) { return Put(key, value); }
 			public ISharedPreferencesEditor PutString(string key, string value) { return Put(key, value); }
-			public ISharedPreferencesEditor PutInt(string key, int value) { return Put(key, value); }
-			public ISharedPreferencesEditor PutLong(string key, long value) { return Put(key, value); }
 			public ISharedPreferencesEditor Remove(string key) { return Put(key, null); }
-			public ISharedPreferencesEditor Clear() { clear = true; return this; }
-			public bool Commit() { p.Write(changes, clear); return true; }
-			public void Apply() { p.Write(changes, clear); }
+			public bool Commit() { p.Write(changes); return true; }
+			public void Apply() { p.Write(changes); }
 		}
 	}
 }

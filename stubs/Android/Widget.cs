@@ -32,10 +32,6 @@ namespace Android.Widget
 		public RelativeLayout(Context context) : base(context) { }
 		public RelativeLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
 	}
-	public class ScrollView : FrameLayout
-	{
-		public ScrollView(Context context, IAttributeSet attrs) : base(context, attrs) { }
-	}
 
 	public class TextView : View
 	{
