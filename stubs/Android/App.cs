@@ -33,10 +33,10 @@ namespace Android.App
 		public string[] Actions { get; private set; }
 	}
 
-	public enum Result { Canceled = 0, FirstUser = 1, Ok = -1 }
-	public enum StartCommandResult { StickyCompatibility = 0, Sticky = 1, NotSticky = 2, RedeliverIntent = 3 }
-	[Flags] public enum StartCommandFlags { None = 0, Redelivery = 1, Retry = 2 }
-	[Flags] public enum NotificationFlags { OngoingEvent = 2, NoClear = 32, ForegroundService = 64 }
+	public enum Result { Canceled = 0, Ok = -1 }
+	public enum StartCommandResult { Sticky = 1 }
+	[Flags] public enum StartCommandFlags { }
+	[Flags] public enum NotificationFlags { OngoingEvent = 2 }
 	[Flags] public enum PendingIntentFlags { UpdateCurrent = 0x8000000 }
 
 	public class Application : ContextWrapper
@@ -92,7 +92,6 @@ namespace Android.App
 		public void Finish() { Sys.Finish(this); }
 		public void FinishAffinity() { Sys.FinishAffinity(this); }
 		public bool MoveTaskToBack(bool nonRoot) { Looper.Post(Sys.ToBack); return true; }
-		public void SetResult(Result resultCode) { SetResult(resultCode, null); }
 		public void SetResult(Result resultCode, Intent data) { this.resultCode = resultCode; resultData = data; }
 		public void OverridePendingTransition(int enterAnim, int exitAnim) { }
 	}
@@ -106,7 +105,6 @@ namespace Android.App
 		public virtual bool OnUnbind(Intent intent) { return false; }
 		public virtual void OnLowMemory() { }
 		public virtual void OnDestroy() { }
-		public void StopSelf() { Sys.StopSelf(this); }
 		public void StartForeground(int id, Notification notification) { Sys.Notification = notification; Sys.NotificationOwner = this; }
 		public void StopForeground(bool removeNotification)
 		{
@@ -119,24 +117,22 @@ namespace Android.App
 		public class RunningServiceInfo : Java.Lang.Object
 		{
 			public ComponentName Service;
-			public bool Started;
 		}
 
 		public class MemoryInfo : Java.Lang.Object
 		{
-			public long AvailMem, Threshold, TotalMem;
+			public long AvailMem, Threshold;
 			public bool LowMemory;
 		}
 
 		public IList<RunningServiceInfo> GetRunningServices(int maxNum)
 		{
-			return Sys.Running.Take(maxNum).Select(r => new RunningServiceInfo { Service = r.Name, Started = r.Started }).ToList();
+			return Sys.Running.Take(maxNum).Select(r => new RunningServiceInfo { Service = r.Name }).ToList();
 		}
 
 		public void GetMemoryInfo(MemoryInfo outInfo)
 		{
 			var gc = GC.GetGCMemoryInfo();
-			outInfo.TotalMem = gc.TotalAvailableMemoryBytes;
 			outInfo.AvailMem = Math.Max(0, gc.TotalAvailableMemoryBytes - gc.MemoryLoadBytes);
 			outInfo.Threshold = gc.TotalAvailableMemoryBytes / 16;
 			outInfo.LowMemory = outInfo.AvailMem < outInfo.Threshold;
@@ -145,10 +141,9 @@ namespace Android.App
 
 	public class PendingIntent : Java.Lang.Object
 	{
-		internal Intent Intent;
 		public static PendingIntent GetActivity(Context context, int requestCode, Intent intent, PendingIntentFlags flags)
 		{
-			return new PendingIntent { Intent = intent };
+			return new PendingIntent();
 		}
 	}
 
@@ -158,11 +153,10 @@ namespace Android.App
 		public int Icon { get; set; }
 		public NotificationFlags Flags { get; set; }
 		internal string Title, Text;
-		internal PendingIntent ContentIntent;
 
 		public void SetLatestEventInfo(Context context, string contentTitle, string contentText, PendingIntent contentIntent)
 		{
-			Title = contentTitle; Text = contentText; ContentIntent = contentIntent;
+			Title = contentTitle; Text = contentText;
 		}
 
 		public override string ToString() { return Title + ": " + Text; }
@@ -186,7 +180,6 @@ namespace Android.App
 		}
 
 		public void Dismiss() { if (Owner != null) Owner.dialogs.Remove(this); }
-		public bool IsShowing { get { return Owner != null && Owner.dialogs.Contains(this); } }
 
 		internal void Press(int which)
 		{
@@ -214,7 +207,6 @@ namespace Android.App
 			public Builder SetPositiveButton(string text, EventHandler<DialogClickEventArgs> handler) { return Button(ButtonPositive, text, handler); }
 			public Builder SetNegativeButton(string text, EventHandler<DialogClickEventArgs> handler) { return Button(ButtonNegative, text, handler); }
 			public Builder SetNeutralButton(string text, EventHandler<DialogClickEventArgs> handler) { return Button(ButtonNeutral, text, handler); }
-			public AlertDialog Create() { return d; }
 			public AlertDialog Show() { d.Show(); return d; }
 		}
 	}

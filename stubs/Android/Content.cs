@@ -41,12 +41,12 @@ namespace Android.Content
 	}
 
 	public enum FileCreationMode { Private = 0 }
-	[Flags] public enum Bind { None = 0, AutoCreate = 1 }
+	[Flags] public enum Bind { AutoCreate = 1 }
 	[Flags]
 	public enum ActivityFlags
 	{
 		NoAnimation = 0x10000, SingleTop = 0x20000000, ClearTop = 0x4000000,
-		NewTask = 0x10000000, NoHistory = 0x40000000
+		NoHistory = 0x40000000
 	}
 
 	public class ActivityNotFoundException : Android.Util.AndroidRuntimeException
@@ -107,7 +107,6 @@ namespace Android.Content
 		public Intent SetData(Android.Net.Uri data) { Data = data; return this; }
 		public Intent SetComponent(ComponentName c) { Component = c; ComponentType = null; return this; }
 		public Intent PutExtra(string name, bool v) { extras[name] = v; return this; }
-		public Intent PutExtra(string name, int v) { extras[name] = v; return this; }
 		public Intent PutExtra(string name, long v) { extras[name] = v; return this; }
 		public Intent PutExtra(string name, string v) { extras[name] = v; return this; }
 		public Intent PutExtra(string name, string[] v) { extras[name] = v; return this; }
@@ -116,7 +115,6 @@ namespace Android.Content
 		T Get<T>(string name, T def) { return extras.TryGetValue(name, out var v) && v is T t ? t : def; }
 		public bool GetBooleanExtra(string name, bool def) { return Get(name, def); }
 		public long GetLongExtra(string name, long def) { return Get(name, def); }
-		public int GetIntExtra(string name, int def) { return Get(name, def); }
 		public string GetStringExtra(string name) { return Get<string>(name, null); }
 		public string[] GetStringArrayExtra(string name) { return Get<string[]>(name, null); }
 
@@ -216,11 +214,11 @@ namespace Android.Preferences
 
 namespace Android.Content.PM
 {
-	public enum ScreenOrientation { Unspecified = -1, Landscape = 0, Portrait = 1 }
+	public enum ScreenOrientation { Portrait = 1 }
 	public enum LaunchMode { Multiple = 0, SingleTop = 1, SingleTask = 2, SingleInstance = 3 }
-	[Flags] public enum PackageInfoFlags { None = 0 }
+	[Flags] public enum PackageInfoFlags { }
 
-	public class PackageInfo : Java.Lang.Object { public string PackageName, VersionName; }
+	public class PackageInfo : Java.Lang.Object { public string VersionName; }
 	public class ServiceInfo : Java.Lang.Object { public string PackageName, Name; }
 	public class ResolveInfo : Java.Lang.Object { public ServiceInfo ServiceInfo; }
 
@@ -231,7 +229,7 @@ namespace Android.Content.PM
 		public PackageInfo GetPackageInfo(string packageName, PackageInfoFlags flags)
 		{
 			if (packageName != Sys.Package) throw new NameNotFoundException(packageName);
-			return new PackageInfo { PackageName = Sys.Package, VersionName = Sys.VersionName };
+			return new PackageInfo { VersionName = Sys.VersionName };
 		}
 
 		public IList<ResolveInfo> QueryIntentServices(Intent intent, PackageInfoFlags flags)

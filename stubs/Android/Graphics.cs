@@ -13,7 +13,7 @@ using Android.Graphics.Drawables;
 
 namespace Android.Graphics
 {
-	public enum TypefaceStyle { Normal = 0, Bold = 1, Italic = 2, BoldItalic = 3 }
+	public enum TypefaceStyle { }
 
 	public struct Color
 	{
@@ -89,26 +89,24 @@ namespace Android.Graphics
 
 	public class Rect : Java.Lang.Object
 	{
-		public int Left, Top, Right, Bottom;
-		public Rect(int left, int top, int right, int bottom) { Left = left; Top = top; Right = right; Bottom = bottom; }
+		public Rect(int left, int top, int right, int bottom) { }
 	}
 
 	public class RectF : Java.Lang.Object
 	{
-		public float Left, Top, Right, Bottom;
-		public RectF(float left, float top, float right, float bottom) { Left = left; Top = top; Right = right; Bottom = bottom; }
+		public RectF(float left, float top, float right, float bottom) { }
 	}
 
 	public class Path : Java.Lang.Object
 	{
-		public sealed class Direction { public static readonly Direction Cw = new Direction(), Ccw = new Direction(); }
+		public sealed class Direction { public static readonly Direction Ccw = new Direction(); }
 		public void AddCircle(float x, float y, float radius, Direction dir) { }
 	}
 
 	public class Xfermode : Java.Lang.Object { }
 	public static class PorterDuff
 	{
-		public sealed class Mode { public static readonly Mode SrcOver = new Mode(), SrcIn = new Mode(); }
+		public sealed class Mode { public static readonly Mode SrcOver = new Mode(); }
 	}
 	public class PorterDuffXfermode : Xfermode { public PorterDuffXfermode(PorterDuff.Mode mode) { } }
 
@@ -204,9 +202,7 @@ namespace Android.Graphics.Drawables
 {
 	public abstract class Drawable : Java.Lang.Object
 	{
-		internal Rect Bounds = new Rect(0, 0, 0, 0);
-		public void SetBounds(int left, int top, int right, int bottom) { Bounds = new Rect(left, top, right, bottom); }
-		public virtual int IntrinsicWidth { get { return -1; } }
+		public void SetBounds(int left, int top, int right, int bottom) { }
 		public virtual int IntrinsicHeight { get { return -1; } }
 	}
 
@@ -214,7 +210,6 @@ namespace Android.Graphics.Drawables
 	{
 		public BitmapDrawable(Resources res, Bitmap bitmap) { Bitmap = bitmap; }
 		public Bitmap Bitmap { get; private set; }
-		public override int IntrinsicWidth { get { return Bitmap == null ? -1 : Bitmap.Width; } }
 		public override int IntrinsicHeight { get { return Bitmap == null ? -1 : Bitmap.Height; } }
 	}
 }
@@ -231,12 +226,9 @@ namespace Android.Text
 		internal sealed class Spanned : Java.Lang.Object, ISpanned
 		{
 			internal readonly string Text;
-			internal readonly List<Drawable> Images;
-			public Spanned(string text, List<Drawable> images) { Text = text; Images = images; }
+			public Spanned(string text) { Text = text; }
 			public override string ToString() { return Text; }
 		}
-
-		public static ISpanned FromHtml(string source) { return FromHtml(source, null, null); }
 
 		/// <summary>
 		/// As Android's converter: blanks and newlines collapse to one space, br gives a line break,
@@ -245,7 +237,6 @@ namespace Android.Text
 		public static ISpanned FromHtml(string source, IImageGetter imageGetter, ITagHandler tagHandler)
 		{
 			var sb = new StringBuilder();
-			var images = new List<Drawable>();
 			foreach (Match m in Regex.Matches(source ?? "", "<[^>]*>|[^<]+")) {
 				string t = m.Value;
 				if (!t.StartsWith("<")) {
@@ -262,11 +253,11 @@ namespace Android.Text
 				else if (tag == "p" || tag == "div") { if (sb.Length > 0 && !sb.ToString().EndsWith("\n\n")) sb.Append(sb[sb.Length - 1] == '\n' ? "\n" : "\n\n"); }
 				else if (tag == "img" && !t.StartsWith("</")) {
 					var src = Regex.Match(t, "src\\s*=\\s*[\"']([^\"']*)[\"']").Groups[1].Value;
-					images.Add(imageGetter == null ? null : imageGetter.GetDrawable(WebUtility.HtmlDecode(src)));
+					if (imageGetter != null) imageGetter.GetDrawable(WebUtility.HtmlDecode(src));
 					sb.Append('\uFFFC');
 				}
 			}
-			return new Spanned(sb.ToString(), images);
+			return new Spanned(sb.ToString());
 		}
 	}
 }

@@ -7,14 +7,12 @@ namespace Java.Lang
 {
 	public interface ICharSequence { }
 
-	/// <summary>Base of every bound Java type. Dispose only marks the peer as released.</summary>
+	/// <summary>Base of every bound Java type.</summary>
 	public class Object : IDisposable
 	{
 		public Object() { }
-		public Object(IntPtr handle, Android.Runtime.JniHandleOwnership transfer) { Handle = handle; }
-		public IntPtr Handle { get; private set; }
-		internal bool Disposed;
-		public void Dispose() { Disposed = true; }
+		public Object(IntPtr handle, Android.Runtime.JniHandleOwnership transfer) { }
+		public void Dispose() { }
 		public static implicit operator Object(int value) { return new Boxed(value); }
 		internal sealed class Boxed : Object
 		{
@@ -34,7 +32,6 @@ namespace Java.Lang
 	public class Throwable : Exception
 	{
 		public Throwable(string message) : base(message) { }
-		public Throwable(string message, Exception cause) : base(message, cause) { }
 	}
 	public class RuntimeException : Throwable { public RuntimeException(string m) : base(m) { } }
 	public class IllegalStateException : RuntimeException { public IllegalStateException(string m) : base(m) { } }
@@ -53,7 +50,7 @@ namespace Android.Gestures { internal static class NamespaceAnchor { } }
 
 namespace Android.Runtime
 {
-	public enum JniHandleOwnership { DoNotTransfer = 0, TransferLocalRef = 1, TransferGlobalRef = 2 }
+	public enum JniHandleOwnership { }
 }
 
 namespace Android.Util

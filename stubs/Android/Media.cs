@@ -48,9 +48,9 @@ namespace Android.Device
 namespace Android.Media
 {
 	public enum Stream { Music = 3 }
-	public enum MediaError { Unknown = 1, ServerDied = 100 }
+	public enum MediaError { Unknown = 1 }
 	public enum AudioFocus { Gain = 1, Loss = -1, LossTransient = -2, LossTransientCanDuck = -3 }
-	public enum AudioFocusRequest { Failed = 0, Granted = 1 }
+	public enum AudioFocusRequest { Granted = 1 }
 
 	public class AudioManager : Java.Lang.Object
 	{
@@ -61,12 +61,6 @@ namespace Android.Media
 			Sys.Focus = l;
 			return AudioFocusRequest.Granted;
 		}
-
-		public AudioFocusRequest AbandonAudioFocus(IOnAudioFocusChangeListener l)
-		{
-			if (Sys.Focus == l) Sys.Focus = null;
-			return AudioFocusRequest.Granted;
-		}
 	}
 
 	/// <summary>Android's MediaPlayer states; calls in a wrong state throw or report error -38 as Android does.</summary>
@@ -74,7 +68,6 @@ namespace Android.Media
 	{
 		public class ErrorEventArgs : EventArgs
 		{
-			public bool Handled { get; set; } = true;
 			public MediaError What { get; internal set; }
 			public int Extra { get; internal set; }
 		}
@@ -88,9 +81,7 @@ namespace Android.Media
 		public event EventHandler Prepared, Completion, SeekComplete;
 		public event EventHandler<ErrorEventArgs> Error;
 
-		internal float Volume = 1;
 		public bool IsPlaying { get { return s == S.Started; } }
-		public int Duration { get { return s >= S.Prepared && s <= S.Completed ? duration : 0; } }
 		public int CurrentPosition { get { return s == S.Started ? (int)Math.Min(duration, pos + Looper.Now - startedAt) : pos; } }
 
 		void Alive() { if (s == S.End) throw new Java.Lang.IllegalStateException("MediaPlayer released"); }
@@ -106,7 +97,7 @@ namespace Android.Media
 
 		public void SetAudioStreamType(Stream streamtype) { Alive(); }
 		public void SetWakeMode(Context context, WakeLockFlags mode) { Alive(); }
-		public void SetVolume(float left, float right) { Alive(); Volume = left; }
+		public void SetVolume(float left, float right) { Alive(); }
 
 		/// <summary>Fetches the whole medium; a failure throws, as Android's setDataSource does.</summary>
 		public async Task SetDataSourceAsync(Context context, Android.Net.Uri uri)
@@ -225,7 +216,7 @@ namespace Android.Media
 
 namespace Android.Net
 {
-	public enum WifiMode { Full = 1, ScanOnly = 2 }
+	public enum WifiMode { Full = 1 }
 
 	public class Uri : Java.Lang.Object
 	{
@@ -254,10 +245,7 @@ namespace Android.Net.Wifi
 	{
 		public class WifiLock : Java.Lang.Object
 		{
-			int held;
-			public void Acquire() { held++; }
-			public void Release() { if (held > 0) held--; }
-			public bool IsHeld { get { return held > 0; } }
+			public void Acquire() { }
 		}
 
 		public WifiLock CreateWifiLock(Android.Net.WifiMode lockType, string tag) { return new WifiLock(); }
@@ -266,13 +254,12 @@ namespace Android.Net.Wifi
 
 namespace Android.Webkit
 {
-	public enum ClientError { Unknown = -1, HostLookup = -2, Connect = -6, Timeout = -8, RedirectLoop = -9, FileNotFound = -14 }
+	public enum ClientError { Unknown = -1, Connect = -6 }
 
 	public class WebSettings : Java.Lang.Object
 	{
 		public bool LoadWithOverviewMode { get; set; }
 		public bool UseWideViewPort { get; set; }
-		public bool JavaScriptEnabled { get; set; }
 	}
 
 	public class CookieManager : Java.Lang.Object
@@ -298,7 +285,7 @@ namespace Android.Webkit
 	{
 		WebViewClient client;
 		int seq;
-		internal string Url, Page;
+		internal string Url;
 
 		public WebView(Context context) : base(context) { }
 		public WebView(Context context, Android.Util.IAttributeSet attrs) : base(context, attrs) { }
@@ -331,8 +318,8 @@ namespace Android.Webkit
 								current = loc.IsAbsoluteUri ? loc.OriginalString : new System.Uri(new System.Uri(at), loc).ToString();
 								continue;
 							}
-							string body = await r.Content.ReadAsStringAsync();
-							Looper.Enqueue(ctx, () => { if (my == seq) { Url = at; Page = body; } }, 0);
+							await r.Content.ReadAsStringAsync();
+							Looper.Enqueue(ctx, () => { if (my == seq) Url = at; }, 0);
 						}
 						break;
 					}

@@ -26,8 +26,6 @@ namespace Android.Support.V4.App
 		internal int fstate;
 
 		public FragmentActivity Activity { get { return activity; } }
-		public View View { get { return view; } }
-		public bool IsAdded { get { return activity != null; } }
 		public bool IsVisible { get { return activity != null && fstate >= 2 && view != null && view.IsAttached && view.Visibility == ViewStates.Visible; } }
 		public Resources Resources
 		{
@@ -200,7 +198,7 @@ namespace Android.Support.V4.Widget
 	/// <summary>Children after the first are the drawers.</summary>
 	public class DrawerLayout : ViewGroup
 	{
-		public const int LockModeUnlocked = 0, LockModeLockedClosed = 1, LockModeLockedOpen = 2;
+		public const int LockModeLockedClosed = 1;
 		internal readonly HashSet<Android.Views.View> open = new HashSet<Android.Views.View>();
 		internal int lockMode;
 

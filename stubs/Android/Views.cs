@@ -17,8 +17,8 @@ using Android.Util;
 namespace Android.Views
 {
 	public enum ViewStates { Visible = 0, Invisible = 4, Gone = 8 }
-	public enum LayerType { None = 0, Software = 1, Hardware = 2 }
-	[Flags] public enum GravityFlags { NoGravity = 0, Left = 3, Right = 5, Top = 48, Bottom = 80, Center = 17, Fill = 119 }
+	public enum LayerType { Software = 1 }
+	[Flags] public enum GravityFlags { Center = 17, Fill = 119 }
 
 	public class WindowManagerBadTokenException : AndroidRuntimeException { public WindowManagerBadTokenException(string m) : base(m) { } }
 	public class InflateException : AndroidRuntimeException
@@ -31,7 +31,6 @@ namespace Android.Views
 
 	public interface IMenuItem
 	{
-		int ItemId { get; }
 		Java.Lang.ICharSequence TitleFormatted { get; }
 	}
 
@@ -53,7 +52,6 @@ namespace Android.Views
 		protected View(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
 
 		public Context Context { get; private set; }
-		public Resources Resources { get { return Sys.Res; } }
 		public int Id { get; set; } = -1;
 		public Java.Lang.Object Tag { get; set; }
 		public bool Activated { get; set; }
@@ -104,10 +102,8 @@ namespace Android.Views
 
 		public ViewGroup(Context context) : base(context) { }
 		public ViewGroup(Context context, IAttributeSet attrs) : base(context, attrs) { }
-		public ViewGroup(Context context, IAttributeSet attrs, int defStyle) : base(context, attrs, defStyle) { }
 
 		public int ChildCount { get { return children.Count; } }
-		public View GetChildAt(int index) { return index >= 0 && index < children.Count ? children[index] : null; }
 
 		public virtual void AddView(View child)
 		{
@@ -209,7 +205,7 @@ namespace Android.Views
 namespace Android.Views.InputMethods
 {
 	[Flags] public enum ShowFlags { Implicit = 1, Forced = 2, ImplicitOnly = 1 }
-	[Flags] public enum HideSoftInputFlags { None = 0, ImplicitOnly = 1, NotAlways = 2 }
+	[Flags] public enum HideSoftInputFlags { None = 0, ImplicitOnly = 1 }
 
 	/// <summary>The soft keyboard: calls only change whether the device shows it.</summary>
 	public class InputMethodManager : Java.Lang.Object

@@ -15,7 +15,7 @@ using Android.Views;
 namespace Android.Widget
 {
 	public enum ToastLength { Short = 0, Long = 1 }
-	public enum ScrollbarStyles { InsideOverlay = 0, OutsideOverlay = 0x2000000 }
+	public enum ScrollbarStyles { OutsideOverlay = 0x2000000 }
 
 	public class FrameLayout : ViewGroup
 	{
@@ -29,7 +29,6 @@ namespace Android.Widget
 	}
 	public class RelativeLayout : ViewGroup
 	{
-		public RelativeLayout(Context context) : base(context) { }
 		public RelativeLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
 	}
 
@@ -63,18 +62,16 @@ namespace Android.Widget
 	public class EditText : TextView
 	{
 		public EditText(Context context) : base(context) { }
-		public EditText(Context context, IAttributeSet attrs) : base(context, attrs) { }
 	}
 
 	public class Button : TextView
 	{
-		public Button(Context context) : base(context) { }
 		public Button(Context context, IAttributeSet attrs) : base(context, attrs) { }
 	}
 
 	public class ImageView : View
 	{
-		public sealed class ScaleType { public static readonly ScaleType FitCenter = new ScaleType(), CenterCrop = new ScaleType(); }
+		public sealed class ScaleType { public static readonly ScaleType FitCenter = new ScaleType(); }
 
 		internal int resource;
 		internal Bitmap bitmap;
@@ -90,15 +87,9 @@ namespace Android.Widget
 		public void SetScaleType(ScaleType scaleType) { }
 	}
 
-	public class ImageButton : ImageView
-	{
-		public ImageButton(Context context, IAttributeSet attrs) : base(context, attrs) { }
-	}
-
 	public class ProgressBar : View
 	{
 		int progress, max = 100;
-		public ProgressBar(Context context) : base(context) { }
 		public ProgressBar(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
 		public int Max { get { return max; } set { Changed(); max = Math.Max(0, value); if (progress > max) SetProgress(max, false); } }
@@ -125,7 +116,6 @@ namespace Android.Widget
 		}
 
 		internal IOnSeekBarChangeListener listener;
-		public SeekBar(Context context) : base(context) { }
 		public SeekBar(Context context, IAttributeSet attrs) : base(context, attrs) { }
 		public void SetOnSeekBarChangeListener(IOnSeekBarChangeListener l) { listener = l; }
 		internal override void OnProgress(bool fromUser) { if (listener != null) listener.OnProgressChanged(this, Progress, fromUser); }
@@ -178,7 +168,6 @@ namespace Android.Widget
 
 		public AdapterView(Context context, IAttributeSet attrs) : base(context, attrs) { }
 		public event EventHandler<ItemClickEventArgs> ItemClick;
-		internal bool HasItemClick { get { return ItemClick != null; } }
 		internal void RaiseItemClick(ItemClickEventArgs e) { if (ItemClick != null) ItemClick(this, e); }
 	}
 
@@ -242,7 +231,6 @@ namespace Android.Widget
 
 		readonly EditText text;
 
-		public SearchView(Context context) : this(context, null) { }
 		public SearchView(Context context, IAttributeSet attrs) : base(context, attrs)
 		{
 			var plate = new LinearLayout(context) { Id = Sys.AndroidId("search_plate") };
@@ -298,7 +286,6 @@ namespace Android.Widget
 
 		sealed class MenuItem : Java.Lang.Object, IMenuItem
 		{
-			public int ItemId { get; set; }
 			public Java.Lang.ICharSequence TitleFormatted { get; set; }
 		}
 
@@ -315,8 +302,7 @@ namespace Android.Widget
 			foreach (var e in XDocument.Load(Sys.Res.FileOf("menu", menuRes)).Root.Elements()) {
 				var title = (string)e.Attribute(Xml.A + "title") ?? "";
 				if (title.StartsWith("@string/")) title = Sys.Res.GetString(Sys.Id("string", title.Substring(8)));
-				var id = (string)e.Attribute(Xml.A + "id");
-				items.Add(new MenuItem { ItemId = id == null ? 0 : Sys.Id("id", id.Substring(id.IndexOf('/') + 1), true), TitleFormatted = new Java.Lang.String(title) });
+				items.Add(new MenuItem { TitleFormatted = new Java.Lang.String(title) });
 			}
 		}
 

@@ -35,7 +35,6 @@ namespace Android.Device
 	public sealed class RowInfo
 	{
 		public string Text;
-		public List<ViewInfo> Views;
 		public override string ToString() { return Text; }
 	}
 
@@ -46,7 +45,6 @@ namespace Android.Device
 	{
 		public string Title, Message, Field;
 		public List<string> Buttons;
-		public List<ViewInfo> Views;
 	}
 
 	/// <summary>What the phone shows at one moment, and what it has recorded since the last reset.</summary>
@@ -268,13 +266,6 @@ namespace Android.Device
 			return r;
 		}
 
-		/// <summary>Taps the notification: starts the activity of its content intent.</summary>
-		public static void TapNotification()
-		{
-			var n = Looper.Invoke(() => Sys.Notification ?? throw new DeviceException("no notification is shown"));
-			Looper.Do(() => { if (n.ContentIntent != null) Sys.StartActivity(null, n.ContentIntent.Intent, -1); });
-		}
-
 		public static void AudioFocus(Android.Media.AudioFocus change)
 		{
 			Looper.Do(() => { if (Sys.Focus != null) Sys.Focus.OnAudioFocusChange(change); });
@@ -392,7 +383,7 @@ namespace Android.Device
 					if (v is ListView lv)
 						s.Lists.Add(new ListInfo {
 							Id = IdName(lv.Id),
-							Rows = lv.children.Select(r => new RowInfo { Text = TextOf(r), Views = Walk(r, 0, true).Where(y => Worth(y.Item1)).Select(y => Info(y.Item1, y.Item2)).ToList() }).ToList()
+							Rows = lv.children.Select(r => new RowInfo { Text = TextOf(r) }).ToList()
 						});
 					if (v is ViewPager vp) s.Pagers.Add(new PagerInfo { Id = IdName(vp.Id), Page = vp.CurrentItem, Count = vp.Adapter == null ? 0 : vp.Adapter.Count });
 				}
@@ -401,8 +392,7 @@ namespace Android.Device
 				var f = Field(d);
 				s.Dialog = new DialogInfo {
 					Title = d.Title, Message = d.Message, Field = f == null ? null : f.Text,
-					Buttons = d.Buttons.Select(b => (b.Key == -1 ? "positive" : b.Key == -2 ? "negative" : "neutral") + ":" + b.Value.Item1).ToList(),
-					Views = d.View == null ? new List<ViewInfo>() : Walk(d.View, 0, true).Where(y => Worth(y.Item1)).Select(y => Info(y.Item1, y.Item2)).ToList()
+					Buttons = d.Buttons.Select(b => (b.Key == -1 ? "positive" : b.Key == -2 ? "negative" : "neutral") + ":" + b.Value.Item1).ToList()
 				};
 			}
 			return s;

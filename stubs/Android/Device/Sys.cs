@@ -461,12 +461,6 @@ namespace Android.Device
 			return true;
 		}
 
-		internal static void StopSelf(Service s)
-		{
-			var r = Services.Values.FirstOrDefault(x => x.Svc == s);
-			if (r != null) { r.Started = false; if (r.Conns.Count == 0) DestroyService(r); }
-		}
-
 		static void DestroyService(ServiceRecord r)
 		{
 			Services.Remove(r.Type);
