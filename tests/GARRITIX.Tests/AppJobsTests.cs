@@ -16,7 +16,7 @@ namespace GARRITIX.Tests
         public void AboutShowsTheAppAndOpensSiteMailAndGuide()
         {
             Flow.ToPlayer();
-            Flow.Menu(5);
+            PlayerScreen.Menu(5);
             Assert.True(Flow.At("AboutAppActivity"));
             var manifest = XDocument.Load(Path.Combine(Path.GetDirectoryName(typeof(SplashActivity).Assembly.Location), "Properties", "AndroidManifest.xml"));
             var s = Phone.Screen;
@@ -58,14 +58,14 @@ namespace GARRITIX.Tests
 
             Phone.PickRow("left_drawer", 5);
             Assert.True(Flow.At("AboutAppActivity"));
-            Flow.Menu(2);
+            PlayerScreen.Menu(2);
             Assert.True(Flow.At("LusherTestActivity"));
-            Flow.Menu(3);
+            PlayerScreen.Menu(3);
             Assert.True(Flow.At("ChooseGenresActivity"));
-            Flow.Menu(4);
+            PlayerScreen.Menu(4);
             Assert.True(Flow.At("SearchActivity"));
             Assert.Equal(new[] { "PlayerActivity", "SearchActivity" }, Phone.Screen.Task);
-            Flow.Menu(1);
+            PlayerScreen.Menu(1);
             Assert.True(Flow.At("PlayerActivity"));
             Assert.Equal(new[] { "PlayerActivity" }, Phone.Screen.Task);
 
@@ -74,7 +74,7 @@ namespace GARRITIX.Tests
             var bar = Phone.Find("seekbar").Text.Split('/');
             Phone.Seek("seekbar", int.Parse(bar[1]) - 1);
             TestEnvironment.Server.SignedInUserId = 1006;
-            Flow.Menu(0);
+            PlayerScreen.Menu(0);
             Assert.True(Flow.At("ChooseGenresActivity"));
             Assert.Equal(new[] { "ChooseGenresActivity" }, Phone.Screen.Task);
             Assert.Equal(1006, DatabaseRepository.CurrentUserId);

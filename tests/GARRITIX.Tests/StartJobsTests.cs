@@ -18,7 +18,6 @@ namespace GARRITIX.Tests
         internal static void Launch(string data = null) { Phone.Launch(typeof(SplashActivity).Assembly, data); }
         internal static bool At(string activity) { return Phone.RunUntil(() => Phone.Screen.TopActivity == activity); }
         internal static string Title() { return Phone.Screen.View("tvTitle")?.Text ?? ""; }
-        internal static void Menu(int row) { Phone.Tap("menuButton"); Phone.PickRow("left_drawer", row); }
 
         /// <summary>Fresh data, the guide skipped, signed in on VK's page as 1001: on the genres screen.</summary>
         internal static void SignIn()
@@ -161,7 +160,7 @@ namespace GARRITIX.Tests
 
             foreach (var c in Flow.Colours) Phone.Tap(c);
             var first = Flow.Pause();
-            Flow.Menu(3);
+            PlayerScreen.Menu(3);
             Assert.True(Flow.At("ChooseGenresActivity"));
             s = Phone.Screen;
             Assert.Equal(new[] { 0, 8 }, Enumerable.Range(0, 21).Where(i => s.List("genresList").Rows[i].Text.EndsWith("[checkMark]")));
@@ -193,7 +192,7 @@ namespace GARRITIX.Tests
             Assert.Equal(62478135, DatabaseRepository.CurrentColorsSelection);
 
             var first = Flow.Pause();
-            Flow.Menu(2);
+            PlayerScreen.Menu(2);
             Assert.True(Flow.At("LusherTestActivity"));
             foreach (var c in Flow.Colours.Reverse()) Phone.Tap(c);
             Assert.True(Flow.At("PlayerActivity"));
