@@ -201,6 +201,8 @@ namespace GARRITIX.Tests
             SignIn(1001);
             var player = await client.GetSomeVideo();
             Assert.StartsWith(Server.ApiUrl.Replace("api.vk.com/method/", "vk.com/video_ext.php?oid=1001&id=456239017&"), player);
+            SignIn(1003);
+            Assert.Null(await client.GetSomeVideo());
         }
     }
 }

@@ -68,10 +68,13 @@ namespace GARRITIX.Core.Client
 
                 // Reads the first "player" value out of the raw text without parsing JSON. The
                 // extra 10 characters skip the 9-character key plus its opening quote. The value
-                // runs to the next quote, and backslash escapes are then stripped from the URL. If
-                // the key is missing, IndexOf returns -1 and Remove cuts only the first 9
-                // characters, so the text returned is not a player URL.
+                // runs to the next quote, and backslash escapes are then stripped from the URL. A
+                // response without the key (no videos, or an error) gives null.
                 int index = response.IndexOf("\"player\":");
+                if (index < 0)
+                {
+                    return null;
+                }
                 response = response.Remove(0, index + 10);
                 index = response.IndexOf("\"");
                 var x = response.Substring(0, index);
@@ -79,13 +82,13 @@ namespace GARRITIX.Core.Client
 
                 return x;
             }
-            catch (JsonException ex)
+            catch (JsonException)
             {
-                return ex.Message;
+                return null;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                return ex.Message;
+                return null;
             }
         }
 
@@ -140,9 +143,9 @@ namespace GARRITIX.Core.Client
                 var response = await client.GetStringAsync(query);
 
                 // Last.fm errors come back as a normal response with error and message fields, so
-                // they are detected by text search. An artist biography that contains both words
-                // is also treated as an error.
-                if (response.Contains("error") && response.Contains("message"))
+                // they are detected by text search for the two keys; the same words in a biography
+                // are quoted inside its text and do not match.
+                if (response.Contains("\"error\":") && response.Contains("\"message\":"))
                 {
                     return new Answer<ArtistInfo>(new Exception(response));
                 }

@@ -35,10 +35,8 @@ namespace GARRITIX.Core.Models
 				return;
 			}
 
-			foreach (int g in intGenres) {
-				if (g != intGenres.LastOrDefault()) {
-					Genres += g + ",";
-				}
+			foreach (int g in intGenres.Take (intGenres.Count - 1)) {
+				Genres += g + ",";
 			}
 
 			// The last value is appended here, without a trailing comma.
