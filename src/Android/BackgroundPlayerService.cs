@@ -42,6 +42,8 @@ namespace GARRITIX.Android
         bool likeSet = false;
         //переключил на повтор аудиозаписи?
         bool repeatSet = false;
+        //поставлено ли на паузу из-за временной потери фокуса?
+        bool pausedByFocusLoss = false;
 
         AudioManager audioManager;//manager для управления аудио
         WifiManager wifiManager;//manager для управления wifi
@@ -182,6 +184,7 @@ namespace GARRITIX.Android
                     if (playerActivity != null)
                     {
                         System.Console.WriteLine("Error: " + result.GetErrorMessage());
+                        playerActivity.ShowErrorDialog(result.GetErrorMessage());
                     }
                 }
                 else
@@ -374,9 +377,9 @@ namespace GARRITIX.Android
             {
                 wifiLock = wifiManager.CreateWifiLock(global::Android.Net.WifiMode.Full, "xamarin_wifi_lock");
             }
-            // Each Play acquires the lock again and it is never released here, so the lock count
-            // grows with each track.
-            wifiLock.Acquire();
+            // The lock is held once however many tracks play; OnDestroy releases it.
+            if (!wifiLock.IsHeld)
+                wifiLock.Acquire();
         }
         //ставит на паузу, если возможно
         public void Pause()
@@ -551,6 +554,8 @@ namespace GARRITIX.Android
             base.OnDestroy();
             DeletePlayer();
             playlist = null;
+            if (wifiLock != null && wifiLock.IsHeld)
+                wifiLock.Release();
             System.Console.WriteLine("OnDestroy BackgroundPlayerService");
             //убираем из foreground
             StopForeground(true);
@@ -569,12 +574,13 @@ namespace GARRITIX.Android
                         IntializePlayer();
                     }
 
-                    // Gain is also delivered after a transient loss, so playback resumes and
-                    // ducked volume is restored.
-                    if (!player.IsPlaying)
+                    // Gain is also delivered after a transient loss, so playback that the loss
+                    // paused resumes and ducked volume is restored.
+                    if (!player.IsPlaying && pausedByFocusLoss)
                     {
                         player.Start();
                     }
+                    pausedByFocusLoss = false;
 
                     player.SetVolume(1.0f, 1.0f);//Turn it up!
                     break;
@@ -584,6 +590,7 @@ namespace GARRITIX.Android
                     Stop();
                     break;
                 case AudioFocus.LossTransient:
+                    pausedByFocusLoss = player != null && player.IsPlaying;
                     Pause();
                     break;
                 case AudioFocus.LossTransientCanDuck:

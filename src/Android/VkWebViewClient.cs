@@ -33,12 +33,12 @@ namespace GARRITIX.Android
         {
             base.OnLoadResource(view, url);
             finished = false;
-			System.Console.WriteLine("OnLoadResource " + url);
+			System.Console.WriteLine("OnLoadResource " + url.Split('#')[0]);
         }
 
         public override void OnPageFinished(WebView view, string url)
         {
-			System.Console.WriteLine("VkWebViewClient onPageFinished " + url);
+			System.Console.WriteLine("VkWebViewClient onPageFinished " + url.Split('#')[0]);
 			onPageLoaded(url);
 
             // Only the blank redirect page carries the result, in the fragment after "#"; other

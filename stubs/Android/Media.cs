@@ -243,12 +243,27 @@ namespace Android.Net.Wifi
 {
 	public class WifiManager : Java.Lang.Object
 	{
+		/// <summary>Counted, as Android's are by default: held until released as often as acquired.</summary>
 		public class WifiLock : Java.Lang.Object
 		{
-			public void Acquire() { }
+			internal int Count;
+			public bool IsHeld { get { return Count > 0; } }
+			public void Acquire() { Count++; }
+			public void Release()
+			{
+				if (Count == 0) throw new Java.Lang.RuntimeException("WifiLock under-locked");
+				Count--;
+			}
 		}
 
-		public WifiLock CreateWifiLock(Android.Net.WifiMode lockType, string tag) { return new WifiLock(); }
+		internal readonly System.Collections.Generic.List<WifiLock> Locks = new System.Collections.Generic.List<WifiLock>();
+
+		public WifiLock CreateWifiLock(Android.Net.WifiMode lockType, string tag)
+		{
+			var l = new WifiLock();
+			Locks.Add(l);
+			return l;
+		}
 	}
 }
 

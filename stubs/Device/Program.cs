@@ -14,7 +14,7 @@ static class Program
 	const string Usage = "usage: Device [--data DIR] [--user ID]";
 	const string Help = "commands: screen | tap ID | item ID N | type ID TEXT | submit ID | dialog positive|negative|neutral [TEXT] | menu TITLE"
 		+ " | seek ID SECONDS | page ID N | back | home | launch [URI] | network on|off | focus gain|loss|transient|duck"
-		+ " | server refuse on|off | server newip | wait MS | quit";
+		+ " | server refuse on|off | server newip | server slow MS | wait MS | quit";
 
 	static VkStandInServer server;
 	static TextWriter shell;
@@ -113,7 +113,8 @@ static class Program
 			switch (Next(ref rest)) {
 			case "refuse": server.RefuseSignIn = OnOff(Next(ref rest)); return null;
 			case "newip": server.ClientAddressChanged(); return null;
-			default: return "server refuse on|off | server newip";
+			case "slow": server.Latency = int.Parse(Next(ref rest)); return null;
+			default: return "server refuse on|off | server newip | server slow MS";
 			}
 		case "wait": Phone.Run(int.Parse(Next(ref rest))); return null;
 		default: return "unknown command \"" + cmd + "\"; " + Help;

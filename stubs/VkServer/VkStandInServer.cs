@@ -38,6 +38,8 @@ namespace VkServer
         public long SignedInUserId { get; set; }
         public bool RefuseSignIn { get; set; }
         public int RequestsPerSecondLimit { get; set; }
+        /// <summary>Milliseconds every answer waits, as on a slow network.</summary>
+        public int Latency { get; set; }
 
         VkStandInServer(string dataFile, long? signedInUserId)
         {
@@ -91,7 +93,7 @@ namespace VkServer
                 data = Load();
                 tokens.Clear(); sessions.Clear(); calls.Clear(); messages.Clear(); posts.Clear();
                 epoch = 0; nextAudioId = 500000; nextMessageId = 0; nextPostId = 0;
-                SignedInUserId = startUser; RefuseSignIn = false; RequestsPerSecondLimit = 0;
+                SignedInUserId = startUser; RefuseSignIn = false; RequestsPerSecondLimit = 0; Latency = 0;
             }
         }
 
@@ -117,11 +119,12 @@ namespace VkServer
             }
         }
 
-        void Handle(HttpListenerContext context)
+        async Task Handle(HttpListenerContext context)
         {
             var response = context.Response;
             try
             {
+                await Task.Delay(Latency);
                 var raw = context.Request.RawUrl;
                 int q = raw.IndexOf('?');
                 var path = Uri.UnescapeDataString(q < 0 ? raw : raw.Substring(0, q));

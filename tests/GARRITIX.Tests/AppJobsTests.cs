@@ -80,6 +80,7 @@ namespace GARRITIX.Tests
             Assert.Equal(1006, DatabaseRepository.CurrentUserId);
             Phone.Run(1500);
             Assert.Null(DatabaseRepository.GetPlayedAudios());
+            Assert.Equal(0, Phone.Screen.WifiLocks);
         }
 
         [Fact]

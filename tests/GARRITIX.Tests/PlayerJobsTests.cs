@@ -111,6 +111,7 @@ namespace GARRITIX.Tests
             Phone.Seek("seekbar", 20);
             Assert.True(PlayerScreen.Plays("Маяк"));
             Assert.Equal("", PlayerScreen.Saved("-2001_306"));
+            Assert.Equal(1, Phone.Screen.WifiLocks);
             Phone.AudioFocus(AudioFocus.LossTransientCanDuck);
             Assert.True(PlayerScreen.Moving());
             Phone.AudioFocus(AudioFocus.Loss);
@@ -168,6 +169,22 @@ namespace GARRITIX.Tests
             Phone.Tap("btnForward");
             Assert.True(PlayerScreen.Plays("Smoke Rings"));
             Assert.Equal("No info", Page(1));
+
+            // A slow search for a track skipped meanwhile does not become the next track's songs.
+            Server.Latency = 2000;
+            Phone.Tap("btnForward");
+            Assert.True(Phone.RunUntil(() => PlayerScreen.Text("tvArtist") == "Северный Ветер"));
+            Phone.Run(2600);
+            Server.Latency = 0;
+            Phone.Tap("btnForward");
+            Assert.True(PlayerScreen.Plays("Paper Boats"));
+            Phone.Run(2500);
+            Phone.Home();
+            Phone.Launch();
+            Assert.True(Phone.RunUntil(() => Phone.Screen.Pager("vpInfo")?.Count == 3));
+            Phone.Swipe("vpInfo", 2);
+            Assert.True(Phone.RunUntil(() => Phone.Screen.List("lvSongs")?.Rows.Count > 0));
+            Assert.Equal(new[] { "Glass Harbor - Low Tide", "Glass Harbor - Lighthouse Keeper" }, Phone.Screen.List("lvSongs").Rows.Select(r => r.Text));
         }
 
         static string Page(int page)

@@ -36,6 +36,15 @@ namespace GARRITIX.Tests
             Phone.PressDialog("positive");
             Assert.True(Phone.RunUntil(() => Server.WallPosts.Count == 2));
             Assert.Equal(new[] { "1001->1001:Слушайте!:audio-2001_301", "1001->1001::audio-2001_301" }, Server.WallPosts);
+
+            // No track loaded (offline): there is nothing to send.
+            PlayerScreen.SignIn();
+            Phone.Online = false;
+            foreach (var c in PlayerScreen.Colours) Phone.Tap(c);
+            Assert.True(Shown("PlayerActivity"));
+            Share("Отправить другу");
+            Phone.Online = true;
+            Assert.Equal(("PlayerActivity", null), (Phone.Screen.TopActivity, Phone.Screen.Crash));
         }
 
         [Fact]
@@ -43,7 +52,13 @@ namespace GARRITIX.Tests
         {
             PlayerScreen.ReachPlayer();
             int toasts = PlayerScreen.Toasts;
+            // Left while VK's answer is on its way, the screen loads the friends when it is back.
+            Server.Latency = 500;
             Share("Отправить другу");
+            Phone.Home();
+            Phone.Run(1000);
+            Server.Latency = 0;
+            Phone.Launch();
             Assert.True(Phone.RunUntil(() => Rows("lvFriends")?.Length == 3));
             Assert.Equal(new[] { "[bitmap 50x50] Анна Смирнова", "[bitmap 50x50] Павел Орлов", "[bitmap 50x50] Мария Кузнецова" }, Rows("lvFriends"));
             Assert.Equal(new long[] { 1002, 1003, 1004 }, DatabaseRepository.GetFriends().Select(f => f.Id).OrderBy(i => i));

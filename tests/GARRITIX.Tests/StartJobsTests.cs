@@ -128,9 +128,14 @@ namespace GARRITIX.Tests
             Assert.Equal("Пожалуйста авторизуйтесь", Phone.Screen.Dialog.Title);
             Assert.Empty(DatabaseRepository.GetAllSettings());
             TestEnvironment.Server.RefuseSignIn = false;
-            Phone.PressDialog("positive");
-
-            Assert.True(Flow.At("ChooseGenresActivity"));
+            var log = new StringWriter();
+            var console = System.Console.Out;
+            System.Console.SetOut(TextWriter.Synchronized(log));
+            try {
+                Phone.PressDialog("positive");
+                Assert.True(Flow.At("ChooseGenresActivity"));
+            } finally { System.Console.SetOut(console); }
+            Assert.DoesNotContain(DatabaseRepository.GetAccessToken(), log.ToString());
             Assert.Equal(1001, DatabaseRepository.GetAllSettings().Single().UserId);
             Assert.Equal(1001, DatabaseRepository.CurrentUserId);
             Assert.True(File.Exists(Path.Combine(Constants.ImageCacheDirectory, "1001.jpg")));

@@ -53,6 +53,8 @@ namespace GARRITIX.Android.Activities
         long                             audioId;
 
         bool                             isVisible;
+
+        bool                             loadStopped;
         /// <summary>
         /// The audio to share arrives in the AUDIO_OWNER_ID and AUDIO_ID intent extras, and both
         /// default to 0 when absent.
@@ -215,6 +217,9 @@ namespace GARRITIX.Android.Activities
             ShowLoading(false);
             SetWithDefaultImages();
             await SetImages();
+
+            // A stop while loading left friends or photos unloaded; OnResume loads them again.
+            loadStopped             = !isVisible;
         }
 
         public async Task GetFriends()
@@ -511,6 +516,15 @@ namespace GARRITIX.Android.Activities
         protected override void OnResume()
         {
             base.OnResume();
+
+            isVisible               = true;
+
+            if(loadStopped)
+            {
+                loadStopped         = false;
+                friendsItems.Clear();
+                SetFriends();
+            }
         }
     }
 }

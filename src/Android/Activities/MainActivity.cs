@@ -186,7 +186,7 @@ namespace GARRITIX.Android.Activities
 
         /// <summary>
         /// Replaces the cached profile picture for the current user. If looking up the photo URL
-        /// fails, the method returns early and the client is not disposed.
+        /// fails, the method disposes the client and returns early.
         /// </summary>
         async Task DownloadUserIcon()
         {
@@ -196,7 +196,10 @@ namespace GARRITIX.Android.Activities
             Answer<string> responce = await client.GetUserPhotoUrl(DatabaseRepository.CurrentUserId);
 
             if(responce.HaveError())
+            {
+                client.Dispose();
                 return;
+            }
             
             // The file is named after the user id, so each account has at most one cached icon.
             Answer<bool> result = await client.DownloadAndSaveImage(responce.Content, DatabaseRepository.CurrentUserId.ToString());

@@ -75,9 +75,9 @@ namespace GARRITIX.Android.Activities
 		{
 			Console.WriteLine ("OnStart");
 
-			// A service that is already running is stopped before base.OnStart, so this screen
-			// always begins with a freshly started service.
-			if (DroidUtils.isServiceRunning (ApplicationContext)) {
+			// A service that is already running is stopped before base.OnStart, so a new screen
+			// begins with a freshly started service; one this screen is bound to keeps playing.
+			if (DroidUtils.isServiceRunning (ApplicationContext) && !isBound) {
 				Console.WriteLine ("prepare to restart Player Activity");
 				this.StopService(new Intent(this,typeof(BackgroundPlayerService)));
 				base.OnStart ();
@@ -173,6 +173,7 @@ namespace GARRITIX.Android.Activities
 			Console.WriteLine ("CheckBinding after 2 sec");
 			if(!isBound && IsVisible){
 				Console.WriteLine ("doesnt bounded");
+				UnbindService (serviceConnection);
 				StopService(new Intent(this,typeof(BackgroundPlayerService)));
 				StartService(new Intent(this,typeof(BackgroundPlayerService)));
 				Console.WriteLine ("BindService");
@@ -351,8 +352,10 @@ namespace GARRITIX.Android.Activities
 
 		void OnBtnControlClick (object sender, EventArgs e)
 		{
-			// The service and its player are used without a null check, so a tap before binding
-			// finishes would fail here.
+			// A tap before binding finishes does nothing.
+			if (service == null) {
+				return;
+			}
 			Console.WriteLine ("control button click isPlaying = "+service.player.IsPlaying);
 			if (service.player.IsPlaying) {
 				service.Pause ();
@@ -416,6 +419,10 @@ namespace GARRITIX.Android.Activities
 			// Any other item is treated as posting to the wall.
 			if (arg1.Item.TitleFormatted.ToString ().Equals (sendToFriend)) {
 				Console.WriteLine ("send to friend");
+				// With no track loaded there is nothing to send.
+				if (service.playlist==null || service.playlist.CurrentAudio==null) {
+					return;
+				}
 				Intent intent = new Intent (this, typeof(ChooseFriendActivity));
 				intent.PutExtra ("audio_owner_id", service.playlist.CurrentAudio.OwnerId);
 				intent.PutExtra ("audio_id", service.playlist.CurrentAudio.AudioId);
@@ -756,7 +763,7 @@ namespace GARRITIX.Android.Activities
 				else
 				{
 					service.player.Stop();
-					OnDestroy();
+					StopService (new Intent (this, typeof(BackgroundPlayerService)));
 				}
 		
 				Console.WriteLine ("UnbindService ");
@@ -780,6 +787,7 @@ namespace GARRITIX.Android.Activities
 				isBound = false;
 			} else {
 				StopService (new Intent (this, typeof(BackgroundPlayerService)));
+				webclient.Dispose ();
 			}
 			vpInfo.Dispose ();
 			try{

@@ -86,12 +86,12 @@ namespace GARRITIX.Android.Adapters
 		}
 
 		/// <summary>
-		/// Only counts from 1 to 10 are taken; a count above 5 makes GetItem index past the end of
-		/// the arrays.
+		/// Only counts from 1 to the number of titles, five, are taken, so GetItem stays within the
+		/// arrays.
 		/// </summary>
 		public void SetCount (int count)
 		{
-			if (count > 0 && count <= 10) {
+			if (count > 0 && count <= Titles.Length) {
 				_count = count;
 				NotifyDataSetChanged ();
 			}

@@ -63,11 +63,11 @@ namespace GARRITIX.Android.Fragments
 		/// starts the text with one newline.
 		/// </summary>
 		string DeleteReferences (string summary) {
-			// Removes the first "<" to next ">" span each pass; stops when no ">" follows the
-			// first "<".
-			while (summary.Contains ("<") && summary.Contains (">") && summary.IndexOf(">") > summary.IndexOf("<")) {
+			// Removes the first "<" to the next ">" after it each pass; stops when no ">" follows
+			// the first "<".
+			while (summary.Contains ("<") && summary.IndexOf(">", summary.IndexOf("<")) > 0) {
 				var first = summary.IndexOf ("<");
-				var last = summary.IndexOf(">");
+				var last = summary.IndexOf(">", first);
 				if (last > first) {
 					summary = summary.Remove (first, last - first + 1);
 				}

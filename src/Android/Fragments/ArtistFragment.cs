@@ -70,7 +70,7 @@ namespace GARRITIX.Android.Fragments
 		}
 
 		private static string GetImageUrl () {
-			if (CurrentInfo != null && CurrentInfo.Images != null 
+			if (CurrentInfo != null && CurrentInfo.Images != null && CurrentInfo.Images.Count > 0
 				&& !CurrentInfo.Images.FirstOrDefault().Url.Equals("http://userserve-ak.last.fm/serve/34/101701043.png")) {
 				// The last entry of Images is used as the photo.
 				return CurrentInfo.Images.LastOrDefault().Url;
@@ -102,14 +102,17 @@ namespace GARRITIX.Android.Fragments
 		}
 
 		/// <summary>
-		/// Switching artist recycles the previous bitmap before dropping it and starts a new
-		/// download at once.
+		/// Switching artist takes the previous bitmap out of the view, recycles it before dropping
+		/// it and starts a new download at once.
 		/// </summary>
 		public static ArtistFragment GetInstance(GARRITIX.Core.Models.ArtistInfo info) {
 			if (instance == null || CurrentInfo != info) {
 				System.Console.WriteLine ("instance == null");
 				CurrentInfo = info;
 				if (artistImage != null) {
+					if (ivArtist != null) {
+						ivArtist.SetImageResource (Resource.Drawable.no_artist_image);
+					}
 					artistImage.Recycle ();
 				}
 				artistImage = null;

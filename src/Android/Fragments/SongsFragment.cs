@@ -93,6 +93,10 @@ namespace GARRITIX.Android.Fragments
 			// thread.
 			var task = new WebClient ().SearchAudio (searchParam, true, 2, 11);
 			Answer<List<Audio>> answer = await task;
+			// A search for a track that has since been replaced leaves the shared list alone.
+			if (instance != this) {
+				return false;
+			}
 			if (answer == null || answer.HaveError ()) {
 				ShowProgressBar (false);
 				tvNoAudio.Visibility = ViewStates.Visible;

@@ -61,6 +61,8 @@ namespace Android.Device
 		public List<string> Toasts;
 		public string Notification, Crash;
 		public List<OutsideApp> Outside;
+		/// <summary>How often the app's wifi locks are acquired and not yet released.</summary>
+		public int WifiLocks;
 
 		public ViewInfo View(string id) { return Views.FirstOrDefault(v => v.Id == id); }
 		public ListInfo List(string id) { return Lists.FirstOrDefault(l => l.Id == id); }
@@ -374,7 +376,8 @@ namespace Android.Device
 				Toasts = Sys.Toasts.ToList(),
 				Notification = Sys.Notification == null ? null : Sys.Notification.ToString(),
 				Crash = Sys.CrashText,
-				Outside = Sys.Outside.ToList()
+				Outside = Sys.Outside.ToList(),
+				WifiLocks = Sys.Ctx == null ? 0 : Sys.Wifi.Locks.Sum(l => l.Count)
 			};
 			if (a != null)
 				foreach (var x in Walk(a.decor, -1, false)) {
@@ -421,6 +424,7 @@ namespace Android.Device
 			if (s.Keyboard) sb.Append("  [keyboard]\n");
 			for (; toastsRendered < s.Toasts.Count; toastsRendered++) sb.Append("  [toast] ").Append(s.Toasts[toastsRendered]).Append('\n');
 			if (s.Notification != null) sb.Append("  [notification] ").Append(s.Notification).Append('\n');
+			if (s.WifiLocks > 0) sb.Append("  [wifi lock] held ").Append(s.WifiLocks).Append('\n');
 			for (; outsideRendered < s.Outside.Count; outsideRendered++) sb.Append("  [opened] ").Append(s.Outside[outsideRendered]).Append('\n');
 			if (s.Crash != null && !crashRendered) { crashRendered = true; sb.Append("  [crash] ").Append(s.Crash).Append('\n'); }
 			return sb.ToString();

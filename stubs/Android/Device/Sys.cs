@@ -47,6 +47,9 @@ namespace Android.Device
 		public ComponentName Name;
 		public readonly List<KeyValuePair<IServiceConnection, Context>> Conns = new List<KeyValuePair<IServiceConnection, Context>>();
 		public readonly HashSet<IServiceConnection> Connected = new HashSet<IServiceConnection>();
+		/// <summary>The connections bound with Bind.AutoCreate: only these keep a service that is not started alive.</summary>
+		public readonly HashSet<IServiceConnection> AutoCreate = new HashSet<IServiceConnection>();
+		public bool KeptByBinding { get { return Conns.Any(c => AutoCreate.Contains(c.Key)); } }
 	}
 
 	internal static class Sys
@@ -423,7 +426,7 @@ namespace Android.Device
 			var r = Record(t);
 			r.Started = true;
 			Looper.Post(() => {
-				if (!Services.ContainsValue(r)) return;
+				if (!Services.ContainsValue(r) || !r.Started) return;
 				EnsureCreated(r);
 				r.Svc.OnStartCommand(i, 0, ++r.StartId);
 			});
@@ -457,17 +460,28 @@ namespace Android.Device
 			var t = ServiceTypes(i).FirstOrDefault();
 			if (t == null || !Services.TryGetValue(t, out var r) || !r.Started) return false;
 			r.Started = false;
-			if (r.Conns.Count == 0) DestroyService(r);
+			if (!r.KeptByBinding) DestroyService(r);
 			return true;
 		}
 
+		/// <summary>
+		/// Destroys the service; connections bound without Bind.AutoCreate are told it is gone and stay
+		/// registered, to be connected again when the service is next created.
+		/// </summary>
 		static void DestroyService(ServiceRecord r)
 		{
-			Services.Remove(r.Type);
+			var svc = r.Created ? r.Svc : null;
+			var lost = r.Connected.ToList();
+			r.Created = r.BindCalled = r.Rebind = false;
+			r.Svc = null;
+			r.Binder = null;
+			r.Connected.Clear();
+			if (r.Conns.Count == 0) Services.Remove(r.Type);
 			Looper.Post(() => {
-				if (!r.Created) return;
-				r.Svc.OnDestroy();
-				if (NotificationOwner == r.Svc) { Notification = null; NotificationOwner = null; }
+				if (svc == null) return;
+				foreach (var c in lost.Where(c => r.Conns.Any(x => x.Key == c))) c.OnServiceDisconnected(r.Name);
+				svc.OnDestroy();
+				if (NotificationOwner == svc) { Notification = null; NotificationOwner = null; }
 			});
 		}
 
@@ -477,6 +491,7 @@ namespace Android.Device
 			if (t == null) return false;
 			var r = Record(t);
 			r.Conns.Add(new KeyValuePair<IServiceConnection, Context>(c, owner));
+			if ((flags & Bind.AutoCreate) != 0) r.AutoCreate.Add(c);
 			if (r.BindIntent == null) r.BindIntent = i;
 			Looper.Post(() => {
 				if ((flags & Bind.AutoCreate) != 0 && Services.ContainsValue(r)) EnsureCreated(r);
@@ -496,12 +511,13 @@ namespace Android.Device
 		{
 			r.Conns.RemoveAll(k => k.Key == c);
 			r.Connected.Remove(c);
-			if (r.Conns.Count > 0) return;
-			if (r.BindCalled) {
+			r.AutoCreate.Remove(c);
+			if (r.Conns.Count == 0 && r.BindCalled) {
 				r.BindCalled = false;
-				Looper.Post(() => { r.Rebind = r.Svc.OnUnbind(r.BindIntent); });
+				var svc = r.Svc;
+				Looper.Post(() => { bool rebind = svc.OnUnbind(r.BindIntent); if (r.Svc == svc) r.Rebind = rebind; });
 			}
-			if (!r.Started) DestroyService(r);
+			if (!r.Started && !r.KeptByBinding) DestroyService(r);
 		}
 	}
 
