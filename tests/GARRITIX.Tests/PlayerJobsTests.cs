@@ -148,10 +148,7 @@ namespace GARRITIX.Tests
             PlayerScreen.ReachPlayer(1001, 1, PlayerScreen.Ranking, "-2001_301", "-2001_305", "-2002_311", "1003_324", "-2002_344");
             Assert.True(Phone.RunUntil(() => Phone.Find("iv_artist")?.Image == "bitmap 500x500"));
             Assert.Equal("\nСеверный Ветер — рок-группа из Санкт-Петербурга, играющая гитарный рок с элементами фолка. .", Page(1));
-            Phone.Swipe("vpInfo", 2);
-            Assert.True(Phone.RunUntil(() => Phone.Screen.List("lvSongs")?.Rows.Count > 0));
-            Assert.Equal(new[] { "Северный Ветер - Дорога домой", "Северный Ветер - Маяк", "Северный Ветер - Тишина" },
-                Phone.Screen.List("lvSongs").Rows.Select(r => r.Text));
+            Assert.Equal(new[] { "Северный Ветер - Дорога домой", "Северный Ветер - Маяк", "Северный Ветер - Тишина" }, Songs());
             Phone.PickRow("lvSongs", 1);
             Assert.True(PlayerScreen.Plays("Маяк"));
 
@@ -181,10 +178,15 @@ namespace GARRITIX.Tests
             Phone.Run(2500);
             Phone.Home();
             Phone.Launch();
+            Assert.Equal(new[] { "Glass Harbor - Low Tide", "Glass Harbor - Lighthouse Keeper" }, Songs());
+        }
+
+        static string[] Songs()
+        {
             Assert.True(Phone.RunUntil(() => Phone.Screen.Pager("vpInfo")?.Count == 3));
             Phone.Swipe("vpInfo", 2);
             Assert.True(Phone.RunUntil(() => Phone.Screen.List("lvSongs")?.Rows.Count > 0));
-            Assert.Equal(new[] { "Glass Harbor - Low Tide", "Glass Harbor - Lighthouse Keeper" }, Phone.Screen.List("lvSongs").Rows.Select(r => r.Text));
+            return Phone.Screen.List("lvSongs").Rows.Select(r => r.Text).ToArray();
         }
 
         static string Page(int page)
