@@ -9,7 +9,7 @@ namespace GARRITIX.Core.Client
 		/// "User authorization failed", which VK also answers when the token was given to another
 		/// ip address.
 		/// </summary>
-		public const int GROUP_BANNED = 5;
+		public const int USER_AUTHORIZATION_FAILED = 5;
 
 		public const int TOO_MANY_REQUESTS_PER_SECOND = 6;
 	}

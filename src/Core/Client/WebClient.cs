@@ -77,10 +77,10 @@ namespace GARRITIX.Core.Client
                 }
                 response = response.Remove(0, index + 10);
                 index = response.IndexOf("\"");
-                var x = response.Substring(0, index);
-                x = x.Replace("\\", "");
+                var playerUrl = response.Substring(0, index);
+                playerUrl = playerUrl.Replace("\\", "");
 
-                return x;
+                return playerUrl;
             }
             catch (JsonException)
             {
@@ -110,13 +110,13 @@ namespace GARRITIX.Core.Client
         {
             try
             {
-                var stream = await client.GetByteArrayAsync(url);
+                var bytes = await client.GetByteArrayAsync(url);
 
                 // The file name is the caller's name plus ".jpg". An existing file with that name
                 // is overwritten.
                 var filePath = Path.Combine(Constants.ImageCacheDirectory, name + ".jpg");
 
-                File.WriteAllBytes(filePath, stream);
+                File.WriteAllBytes(filePath, bytes);
 
                 return new Answer<bool>(true);
             }
@@ -238,7 +238,7 @@ namespace GARRITIX.Core.Client
 
                 // ElementAt(0) throws on an empty list, and the general catch turns that into an
                 // error answer. This request carries no access token.
-                return new Answer<string>(users.ElementAt(0).PhotoUrl as string);
+                return new Answer<string>(users.ElementAt(0).PhotoUrl);
             }
             catch (JsonException e)
             {
@@ -369,7 +369,7 @@ namespace GARRITIX.Core.Client
                     // This case is rethrown as AccessViolationException instead of being wrapped
                     // in an Answer. The dedicated catch below lets it escape to the caller, where
                     // every other failure comes back as an error answer.
-                    if (error.ErrorCode == VkErrors.GROUP_BANNED)
+                    if (error.ErrorCode == VkErrors.USER_AUTHORIZATION_FAILED)
                     {
                         throw new AccessViolationException("ip was changed");
                     }
@@ -500,8 +500,8 @@ namespace GARRITIX.Core.Client
             // "{" sits at index 1 and the string is used unchanged.
             if (response.IndexOf("{") != 1)
             {
-                int indexOfDotComma = response.IndexOf(",");
-                cutResponse = indexOfDotComma < 0 ? "[]" : "[" + response.Substring(indexOfDotComma + 1);
+                int indexOfComma = response.IndexOf(",");
+                cutResponse = indexOfComma < 0 ? "[]" : "[" + response.Substring(indexOfComma + 1);
             }
             else
             {
@@ -621,11 +621,10 @@ namespace GARRITIX.Core.Client
                 var responseString = json["response"].ToString();
 
                 // The wall.post result is an object such as {"post_id":123}. The text after the
-                // first ':' with '}' removed is parsed as the id, so that example gives 123. The
-                // variable holds a colon index, not a comma index.
-                int indexOfComma = responseString.IndexOf(':');
+                // first ':' with '}' removed is parsed as the id, so that example gives 123.
+                int indexOfColon = responseString.IndexOf(':');
 
-                string longString = responseString.Substring(indexOfComma + 1).Replace("}", "");
+                string longString = responseString.Substring(indexOfColon + 1).Replace("}", "");
 
                 long answer = long.Parse(longString);
 

@@ -92,14 +92,13 @@ namespace GARRITIX.Core.Data
 			Settings settings = new Settings(url);
 			CurrentUserId = settings.UserId;
 
-		    var s = GetAllSettings();
+		    var allSettings = GetAllSettings();
 
-		    if (s != null && s.Count() > 0)
+		    if (allSettings != null && allSettings.Count() > 0)
 		    {
-		        foreach (Settings setting in s)
+		        foreach (Settings setting in allSettings)
 		        {
-		            long id = setting.UserId;
-		            if (id.Equals(settings.UserId))
+		            if (setting.UserId.Equals(settings.UserId))
 		            {
 		                // An identical token means nothing needs writing.
 		                if (setting.AccessToken.Equals(settings.AccessToken))
@@ -135,9 +134,9 @@ namespace GARRITIX.Core.Data
 			me.db.DeleteAllFromSavedWithIdentifier(identifier);
 		}
 
-		public static void AddNewAudio(SavedAudioData hAudio)
+		public static void AddNewAudio(SavedAudioData savedAudio)
 		{
-			me.db.AddNewAudio(hAudio);
+			me.db.AddNewAudio(savedAudio);
 		}
 
 		/// <summary>

@@ -59,7 +59,7 @@ namespace GARRITIX.Core.Data
             IEnumerable<CurrentSettings> list;
             lock (locker)
             {
-                list = Table<CurrentSettings>().Select(i => i).ToList();
+                list = Table<CurrentSettings>().ToList();
 
             }
 
@@ -156,7 +156,7 @@ namespace GARRITIX.Core.Data
             IEnumerable<Friend> list;
             lock (locker)
             {
-                list = Table<Friend>().Select(i => i).ToList();
+                list = Table<Friend>().ToList();
 
             }
             return list;
@@ -182,7 +182,7 @@ namespace GARRITIX.Core.Data
             IEnumerable<Settings> list;
             lock (locker)
             {
-                list = Table<Settings>().Select(i => i).ToList();
+                list = Table<Settings>().ToList();
 
             }
             return list;
@@ -264,7 +264,7 @@ namespace GARRITIX.Core.Data
 
         #endregion
 
-        //HAudio data
+        //Saved audio data
 
         public void DeleteAllFromSavedWithIdentifier(string identifier)
         {
@@ -281,9 +281,9 @@ namespace GARRITIX.Core.Data
             }
         }
 
-        public void AddNewAudio(SavedAudioData hAudio)
+        public void AddNewAudio(SavedAudioData savedAudio)
         {
-            Insert(hAudio);
+            Insert(savedAudio);
         }
 
         public void ClearSavedAudioData()
@@ -437,9 +437,7 @@ namespace GARRITIX.Core.Data
             if (list.Count == 0)
                 return null;
 
-            List<String> stringList = new List<string>();
-
-            stringList = list.Where(x => !x.Dislike).OrderByDescending(x => x.Like).ThenBy(x => x.Rewinded).Select(x => x.AudioIdentifier).ToList();
+            List<String> stringList = list.Where(x => !x.Dislike).OrderByDescending(x => x.Like).ThenBy(x => x.Rewinded).Select(x => x.AudioIdentifier).ToList();
 
             return GetAudioWithoutRepeatesAndDislikes(stringList, userId, colorSelection);
         }
@@ -465,9 +463,7 @@ namespace GARRITIX.Core.Data
             if (list.Count == 0)
                 return null;
 
-            List<String> stringList = new List<string>();
-
-            stringList = list.Where(x => !x.Dislike).OrderByDescending(x => x.Like).ThenBy(x => x.Rewinded).Select(x => x.AudioIdentifier).ToList();
+            List<String> stringList = list.Where(x => !x.Dislike).OrderByDescending(x => x.Like).ThenBy(x => x.Rewinded).Select(x => x.AudioIdentifier).ToList();
 
             return GetAudioWithoutRepeatesAndDislikes(stringList, userId, colorSelection);
         }
@@ -611,7 +607,7 @@ namespace GARRITIX.Core.Data
 
             lock (locker)
             {
-                var audios = Table<PlayedAudios>().Select(i => i).ToList();
+                var audios = Table<PlayedAudios>().ToList();
 
                 list = audios.Select(x => x.Identifier).ToList();
 
@@ -647,11 +643,7 @@ namespace GARRITIX.Core.Data
         {
             lock (locker)
             {
-                List<PlayedAudios> list;
-
-                var audios = Table<PlayedAudios>().Select(i => i).ToList();
-
-                list = audios.Select(x => x).ToList();
+                List<PlayedAudios> list = Table<PlayedAudios>().ToList();
 
                 if (index == list.Count)
                 {
