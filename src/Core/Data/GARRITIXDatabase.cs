@@ -223,12 +223,12 @@ namespace GARRITIX.Core.Data
         {
             List<int> listReturn = new List<int>();
             String[] deliminatingChars = { "," };
-            var strings = GetSettings(userId).Genres;
-            if(strings == null || strings.Length == 0)
+            var storedGenres = GetSettings(userId).Genres;
+            if(storedGenres == null || storedGenres.Length == 0)
             {
                 return null;
             }
-            var words = strings.Split(deliminatingChars, StringSplitOptions.None);
+            var words = storedGenres.Split(deliminatingChars, StringSplitOptions.None);
             if(words == null || words.Count() == 0)
             {
                 return null;
