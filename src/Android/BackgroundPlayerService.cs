@@ -607,26 +607,26 @@ namespace GARRITIX.Android
         {
             System.Console.WriteLine(" DeleteWrongSymbols");
             List<char> wrongSymbols = new List<char>();
-            foreach (char data in str)
+            foreach (char symbol in str)
             {
                 // Any char from 8501 to 11999 is removed. Each distinct one found is dropped once
                 // per time it was listed, so repeats of the same char are removed as often as they
                 // occur.
-                if (data > 8500 && data < 12000)
-                    wrongSymbols.Add(data);
+                if (symbol > 8500 && symbol < 12000)
+                    wrongSymbols.Add(symbol);
             }
             if (wrongSymbols.Count == 0)
             {
                 System.Console.WriteLine("after DeleteWrongSymbols");
                 return str;
             }
-            foreach (char data in wrongSymbols)
+            foreach (char symbol in wrongSymbols)
             {
-                System.Console.WriteLine("wrongSymbol=" + data);
-                if (str.Contains(data.ToString()))
+                System.Console.WriteLine("wrongSymbol=" + symbol);
+                if (str.Contains(symbol.ToString()))
                 {
-                    int index = str.IndexOf(data);
-                    System.Console.WriteLine("index of " + data + "= " + index);
+                    int index = str.IndexOf(symbol);
+                    System.Console.WriteLine("index of " + symbol + "= " + index);
                     str = str.Remove(index, 1);
                 }
             }

@@ -11,7 +11,7 @@ namespace GARRITIX.Android.Activities
 
 		bool NeedToUpdate();
 
-		void OnError(MediaError me, int extra);
+		void OnError(MediaError error, int extra);
 
 	}
 }

@@ -89,9 +89,9 @@ namespace GARRITIX.Android.Activities
 			// The rest of OnStart still runs after Finish.
 			if(DatabaseRepository.CurrentUserId==0){
 				//Login
-				Intent apc=new Intent(this,typeof(MainActivity));
-				apc.AddFlags(ActivityFlags.NoAnimation);
-				StartActivity(apc);
+				Intent loginIntent=new Intent(this,typeof(MainActivity));
+				loginIntent.AddFlags(ActivityFlags.NoAnimation);
+				StartActivity(loginIntent);
 				Finish ();
 			}
 			IsVisible = true;
@@ -99,8 +99,8 @@ namespace GARRITIX.Android.Activities
 
 			if (!DroidUtils.isServiceRunning (this)) {
 				Console.WriteLine ("start service");
-				var output = StartService(new Intent (this, typeof (BackgroundPlayerService)));
-				Console.WriteLine ("componentName = " + output);
+				var componentName = StartService(new Intent (this, typeof (BackgroundPlayerService)));
+				Console.WriteLine ("componentName = " + componentName);
 			} else {
 				Console.WriteLine ("service is allready running");
 			}
@@ -407,9 +407,9 @@ namespace GARRITIX.Android.Activities
 			shareMenu.MenuItemClick += OnShareMenuClick;
 		}
 
-		void OnShareMenuClick (object sender, PopupMenu.MenuItemClickEventArgs arg1)
+		void OnShareMenuClick (object sender, PopupMenu.MenuItemClickEventArgs e)
 		{
-			Console.WriteLine("selected "+arg1.Item.TitleFormatted);
+			Console.WriteLine("selected "+e.Item.TitleFormatted);
 			if(service==null){
 				return;
 			}
@@ -417,7 +417,7 @@ namespace GARRITIX.Android.Activities
 			Console.WriteLine ("share with friend = " + sendToFriend);
 			// The chosen item is recognised by comparing its title with the send_to_friend string.
 			// Any other item is treated as posting to the wall.
-			if (arg1.Item.TitleFormatted.ToString ().Equals (sendToFriend)) {
+			if (e.Item.TitleFormatted.ToString ().Equals (sendToFriend)) {
 				Console.WriteLine ("send to friend");
 				// With no track loaded there is nothing to send.
 				if (service.playlist==null || service.playlist.CurrentAudio==null) {
@@ -563,8 +563,8 @@ namespace GARRITIX.Android.Activities
 			View view = inflater.Inflate (Resource.Layout.action_is_completed_toast, null);
 			ImageView img = view.FindViewById<ImageView>(Resource.Id.action_is_completed_toast_iv);
 			img.SetImageResource (Resource.Drawable.error_saving_icon); 
-			TextView tvCountMoving = view.FindViewById<TextView>(Resource.Id.action_is_completed_toast_tv);
-			tvCountMoving.Text="Ошибка";
+			TextView tvMessage = view.FindViewById<TextView>(Resource.Id.action_is_completed_toast_tv);
+			tvMessage.Text="Ошибка";
 			Toast toast = new Toast (this);
 			toast.Duration = ToastLength.Short;
 			toast.View=view;
@@ -715,7 +715,7 @@ namespace GARRITIX.Android.Activities
 		}
 
 
-		public void OnError (MediaError me, int extra)
+		public void OnError (MediaError error, int extra)
 		{
 			
 		}
