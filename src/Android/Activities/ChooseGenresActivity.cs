@@ -60,12 +60,12 @@ namespace GARRITIX.Android.Activities
 
 		private void OnItemClick(object sender , AdapterView.ItemClickEventArgs e)
 		{
-			if (adapter.chosenItems.Contains (genresList.ElementAt ((int)e.Position))) {
-				adapter.chosenItems.Remove (genresList.ElementAt ((int)e.Position));
+			if (adapter.chosenItems.Contains (genresList.ElementAt (e.Position))) {
+				adapter.chosenItems.Remove (genresList.ElementAt (e.Position));
 				adapter.NotifyDataSetChanged ();
 				OnPositionUnChecked ();
 			} else {
-				adapter.chosenItems.Add (genresList.ElementAt ((int)e.Position));
+				adapter.chosenItems.Add (genresList.ElementAt (e.Position));
 				adapter.NotifyDataSetChanged ();
 				OnPositionChecked ();
 			}
@@ -97,15 +97,15 @@ namespace GARRITIX.Android.Activities
 			// The ids follow the item order built in SideMenuSupportActivity.
 			switch (e.Id) {
 			case 0:
-				ISharedPreferences prefs0 = PreferenceManager.GetDefaultSharedPreferences (this);
-				ISharedPreferencesEditor editor0 = prefs0.Edit ();
+				ISharedPreferences prefs = PreferenceManager.GetDefaultSharedPreferences (this);
+				ISharedPreferencesEditor editor = prefs.Edit ();
 				// Apply writes the flag asynchronously, before the task's activities are finished.
-				editor0.PutBoolean ("need_to_logout", true);
-				editor0.Apply ();
+				editor.PutBoolean ("need_to_logout", true);
+				editor.Apply ();
 
-				Intent intent0 = new Intent (this, typeof(MainActivity));
-				intent0.AddFlags (ActivityFlags.NoHistory);
-				StartActivity (intent0);
+				Intent mainIntent = new Intent (this, typeof(MainActivity));
+				mainIntent.AddFlags (ActivityFlags.NoHistory);
+				StartActivity (mainIntent);
 				if (service != null) {
 					service.Stop ();
 				}
@@ -121,9 +121,9 @@ namespace GARRITIX.Android.Activities
 				break;
 			case 2:
 				drawerLayout.CloseDrawers ();
-				Intent intent2 = new Intent (this, typeof(LusherTestActivity));
-				intent2.AddFlags (ActivityFlags.NoHistory);
-				StartActivity (intent2);
+				Intent testIntent = new Intent (this, typeof(LusherTestActivity));
+				testIntent.AddFlags (ActivityFlags.NoHistory);
+				StartActivity (testIntent);
 				Finish ();
 				OverridePendingTransition (0, 0);
 				break;
@@ -131,9 +131,9 @@ namespace GARRITIX.Android.Activities
 				drawerLayout.CloseDrawers ();
 				break;
 			case 4:
-				Intent intent4 = new Intent (this, typeof(SearchActivity));
-				intent4.AddFlags (ActivityFlags.NoHistory);
-				StartActivity (intent4);
+				Intent searchIntent = new Intent (this, typeof(SearchActivity));
+				searchIntent.AddFlags (ActivityFlags.NoHistory);
+				StartActivity (searchIntent);
 
 				drawerLayout.CloseDrawers ();
 				Finish ();
@@ -141,9 +141,9 @@ namespace GARRITIX.Android.Activities
 				break;
 			case 5:
 				drawerLayout.CloseDrawers ();
-				Intent intent5 = new Intent(this, typeof(AboutAppActivity));
-				intent5.AddFlags (ActivityFlags.NoHistory);
-				this.StartActivity(intent5);
+				Intent aboutIntent = new Intent(this, typeof(AboutAppActivity));
+				aboutIntent.AddFlags (ActivityFlags.NoHistory);
+				this.StartActivity(aboutIntent);
 
 				Finish ();
 				OverridePendingTransition (0, 0);
@@ -218,20 +218,20 @@ namespace GARRITIX.Android.Activities
 		{
 			System.Console.WriteLine ("startPlayerActivity");
 			System.Console.WriteLine ("chosen genres=");
-			List<int> x = DatabaseRepository.GetGenresList ();
-			foreach (int a in x) {
-				System.Console.WriteLine ("g=" + a);
+			List<int> genres = DatabaseRepository.GetGenresList ();
+			foreach (int g in genres) {
+				System.Console.WriteLine ("g=" + g);
 			}
 			base.StartActivity (typeof(LusherTestActivity));
 			Finish ();
 		}
 
-		new public void OnPositionChecked()
+		public void OnPositionChecked()
 		{
 			btnOk.Enabled = true;
 		}
 
-		new public void OnPositionUnChecked()
+		public void OnPositionUnChecked()
 		{
 			// Ok is disabled only when the last checked genre is removed.
 			if (adapter.chosenItems.Count == 0) {

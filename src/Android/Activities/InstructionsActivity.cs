@@ -36,8 +36,6 @@ namespace GARRITIX.Android.Activities
 			indicator.SetViewPager (pager);
 			tvSkip = FindViewById<TextView> (Resource.Id.tvSkip);
 			tvSkip.Click += OnSkipClick;
-
-			Bitmap icon1 = BitmapFactory.DecodeResource(Resources, Resource.Drawable.intro_player);
 		}
 
 		/// <summary>

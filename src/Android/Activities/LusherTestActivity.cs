@@ -39,7 +39,7 @@ namespace GARRITIX.Android.Activities
 			
 			this.activityTitle.Text = "Тест Люшера";
 			LayoutInflater inflater = (LayoutInflater)ApplicationContext.GetSystemService(Context.LayoutInflaterService);
-			LinearLayout parentView = (LinearLayout)base.FindViewById<LinearLayout>(Resource.Id.myLinearLayout);
+			LinearLayout parentView = base.FindViewById<LinearLayout>(Resource.Id.myLinearLayout);
 			inflater.Inflate(Resource.Layout.LusherTestLayout, parentView);
 
 			// With no played audios yet the side menu is hidden and locked shut, so the first run

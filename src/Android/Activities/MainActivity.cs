@@ -152,7 +152,7 @@ namespace GARRITIX.Android.Activities
         /// </summary>
         public bool isInternetConnected()
         {
-            ConnectivityManager connectivityManager = (ConnectivityManager)this.GetSystemService("connectivity");
+            ConnectivityManager connectivityManager = (ConnectivityManager)this.GetSystemService(ConnectivityService);
             NetworkInfo activeNetworkInfo = connectivityManager.ActiveNetworkInfo;
 
             if (activeNetworkInfo != null && activeNetworkInfo.IsConnected)
@@ -296,14 +296,14 @@ namespace GARRITIX.Android.Activities
             ivSplash.Visibility = ViewStates.Visible;
             webView.Visibility = ViewStates.Invisible;
 
-            AlertDialog.Builder builder1 = new AlertDialog.Builder (this);
-            builder1.SetTitle ("Плохое интернет соединение");
+            AlertDialog.Builder errorBuilder = new AlertDialog.Builder (this);
+            errorBuilder.SetTitle ("Плохое интернет соединение");
 
-            builder1.SetPositiveButton ("Ok", delegate {
+            errorBuilder.SetPositiveButton ("Ok", delegate {
                 webView.LoadUrl (Constants.ADDRESS_FOR_AUTHORIZE);
                 gotError = false;
             });
-            builder1.Show ();
+            errorBuilder.Show ();
         }
 
         public void AppsFlyer()

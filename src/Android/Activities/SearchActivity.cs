@@ -216,9 +216,9 @@ namespace GARRITIX.Android.Activities
 				lvResult.Adapter = adapter;
 				return;
 			}
-			var adapter1 = new SongsAdapter(this, answer.Content);
+			var resultsAdapter = new SongsAdapter(this, answer.Content);
 			audios = answer.Content;
-			lvResult.Adapter = adapter1;
+			lvResult.Adapter = resultsAdapter;
 			tvCount.Text = GetCount (answer.Content.Count);
 			ShowProgressBar (false);
 		}

@@ -39,15 +39,15 @@ namespace GARRITIX.Android.Adapters
 
 			string item = items.ElementAt (position);
 
-			TextView tw = view.FindViewById<TextView> (Resource.Id.itemText);
-			tw.Text = items.ElementAt (position);
+			TextView tvItem = view.FindViewById<TextView> (Resource.Id.itemText);
+			tvItem.Text = items.ElementAt (position);
 
-			ImageView imV = view.FindViewById<ImageView> (Resource.Id.checkMark);
+			ImageView ivCheckMark = view.FindViewById<ImageView> (Resource.Id.checkMark);
 
 			if (chosenItems.Contains (item)) {
-				imV.Visibility = ViewStates.Visible;
+				ivCheckMark.Visibility = ViewStates.Visible;
 			} else {
-				imV.Visibility = ViewStates.Invisible;
+				ivCheckMark.Visibility = ViewStates.Invisible;
 			}
 
 			return view;

@@ -19,10 +19,10 @@ namespace  GARRITIX.Android.Adapters
 		Activity activity;
 		LayoutInflater inflater;
 
-		public FriendAdapter (Activity activity, List<FriendItem> tFriends) 
+		public FriendAdapter (Activity activity, List<FriendItem> friends) 
 		{
 			this.activity = activity;
-			friends = tFriends;
+			this.friends = friends;
 			inflater = LayoutInflater.From(activity.BaseContext);
 		}
 
@@ -65,8 +65,8 @@ namespace  GARRITIX.Android.Adapters
 		/// Scales the whole source into a 50x50 bitmap clipped to a circle of radius 25 centred at
 		/// (24.5, 24.5); a null source gives null, which clears the image.
 		/// </summary>
-		public Bitmap GetRoundedShape(Bitmap scaleBitmapImage) {
-			if(scaleBitmapImage == null) return null;
+		public Bitmap GetRoundedShape(Bitmap sourceBitmap) {
+			if(sourceBitmap == null) return null;
 			int targetWidth = 50;
 			int targetHeight = 50;
 			Bitmap targetBitmap = Bitmap.CreateBitmap(targetWidth, 
@@ -81,7 +81,6 @@ namespace  GARRITIX.Android.Adapters
 				Path.Direction.Ccw);
 			
 			canvas.ClipPath(path);
-			Bitmap sourceBitmap = scaleBitmapImage;
 			canvas.DrawBitmap(sourceBitmap, 
 				new Rect(0, 0, sourceBitmap.Width,
 					sourceBitmap.Height), 

@@ -17,10 +17,10 @@ namespace GARRITIX.Android.Adapters
 	{
 		List<Activities.Base.SideMenuItem> items;
 		Activity activity;
-		public SideMenuAdapter(Activity tActivity, List<Activities.Base.SideMenuItem> tItems)
+		public SideMenuAdapter(Activity activity, List<Activities.Base.SideMenuItem> items)
 		{
-			items = tItems;
-			activity = tActivity;
+			this.items = items;
+			this.activity = activity;
 		}
 
 		public override int Count {
@@ -67,8 +67,8 @@ namespace GARRITIX.Android.Adapters
 		/// Scales the whole source onto a 50x50 bitmap clipped to a circle of radius 25 centred at
 		/// (24.5, 24.5). A null source gives null, so the row shows no image.
 		/// </summary>
-		public Bitmap GetRoundedShape(Bitmap scaleBitmapImage) {
-			if (scaleBitmapImage == null)
+		public Bitmap GetRoundedShape(Bitmap sourceBitmap) {
+			if (sourceBitmap == null)
 				return null;
 			int targetWidth = 50;
 			int targetHeight = 50;
@@ -86,7 +86,6 @@ namespace GARRITIX.Android.Adapters
 			// Clipping must come before drawing; pixels outside the circle stay transparent in the
 			// ARGB_8888 target.
 			canvas.ClipPath(path);
-			Bitmap sourceBitmap = scaleBitmapImage;
 			canvas.DrawBitmap(sourceBitmap, 
 				new Rect(0, 0, sourceBitmap.Width,
 					sourceBitmap.Height), 

@@ -85,22 +85,22 @@ namespace GARRITIX.Android.Analytics
 
         public void Track_App_Event(string GAEventCategory, string EventToTrack)
         {
-            HitBuilders.EventBuilder herb = new HitBuilders.EventBuilder();
-            herb.SetCategory(GAEventCategory);
-            herb.SetAction(EventToTrack);
+            HitBuilders.EventBuilder eventBuilder = new HitBuilders.EventBuilder();
+            eventBuilder.SetCategory(GAEventCategory);
+            eventBuilder.SetAction(EventToTrack);
             // The label always carries the market label plus the user name, even for organic or
             // portal categories, and is ":" alone with no user before TrackApp runs.
-            herb.SetLabel(MarketLabel + ":" + UserName);
-            herb.SetValue(0);
-            GATracker.Send(herb.Build());
+            eventBuilder.SetLabel(MarketLabel + ":" + UserName);
+            eventBuilder.SetValue(0);
+            GATracker.Send(eventBuilder.Build());
         }
 
         public void Track_App_Exception(string ExceptionMessageToTrack, bool isFatalException)
         {
-            HitBuilders.ExceptionBuilder hebr = new HitBuilders.ExceptionBuilder();
-            hebr.SetDescription(ExceptionMessageToTrack);
-            hebr.SetFatal(isFatalException);
-            GATracker.Send(hebr.Build());
+            HitBuilders.ExceptionBuilder exceptionBuilder = new HitBuilders.ExceptionBuilder();
+            exceptionBuilder.SetDescription(ExceptionMessageToTrack);
+            exceptionBuilder.SetFatal(isFatalException);
+            GATracker.Send(exceptionBuilder.Build());
         }
 
         /// <summary>
@@ -119,7 +119,7 @@ namespace GARRITIX.Android.Analytics
             }
             catch (System.Exception e)
             {
-                System.Console.WriteLine("Exception: " + e.Message.ToString());
+                System.Console.WriteLine("Exception: " + e.Message);
                 GetGASInstance().Track_App_Exception(e.Message, false);
             }
         }

@@ -24,7 +24,7 @@ namespace GARRITIX.Android.Fragments
 		static List<Audio> songs;
 		ProgressBar pbSearching;
 		TextView tvNoAudio;
-		bool finded = false;
+		bool searched = false;
 
 		public override View OnCreateView (LayoutInflater inflater, ViewGroup container, global::Android.OS.Bundle savedInstanceState)
 		{
@@ -58,7 +58,7 @@ namespace GARRITIX.Android.Fragments
 			Console.WriteLine ("On start songsFragment "+IsVisible);
 			// A fetch starts only when nothing is cached and no search has finished yet; otherwise
 			// the cached list, possibly null, is shown.
-			if (songs == null && !finded)
+			if (songs == null && !searched)
 				GetSongs ();
 			else 
 			{
@@ -91,8 +91,7 @@ namespace GARRITIX.Android.Fragments
 			ShowProgressBar (true);
 			// Results are awaited on the calling context, so the view updates below run on the UI
 			// thread.
-			var task = new WebClient ().SearchAudio (searchParam, true, 2, 11);
-			Answer<List<Audio>> answer = await task;
+			Answer<List<Audio>> answer = await new WebClient ().SearchAudio (searchParam, true, 2, 11);
 			// A search for a track that has since been replaced leaves the shared list alone.
 			if (instance != this) {
 				return false;
@@ -156,14 +155,14 @@ namespace GARRITIX.Android.Fragments
 		}
 
 		/// <summary>
-		/// Async void: the search result is ignored, and finded is set even when the search failed,
+		/// Async void: the search result is ignored, and searched is set even when the search failed,
 		/// so later starts show the cached state instead of searching again.
 		/// </summary>
 		async void GetSongs()
 		{			
 			Console.WriteLine ("Get songs for "+CurrentAudio.Artist);
 			await Search (CurrentAudio.Artist);
-			finded = true;
+			searched = true;
 
 			SetSongs ();
 		}

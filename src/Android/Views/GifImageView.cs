@@ -66,9 +66,6 @@ namespace GARRITIX.Android.Views
             {
                 byte[] bytes = await ReadFully(input);
                 movie = await Movie.DecodeByteArrayAsync(bytes, 0, bytes.Length);
-
-                int dur = movie.Duration();
-
             }
             catch (System.Exception ex)
             {
